@@ -89,6 +89,7 @@ namespace altaTec.Data
 			eDbConnectionStringBuilder csb = new eDbConnectionStringBuilder();
 			csb.ConnectionString = _connectionString;
 			this._dbType = csb.DatabaseType;
+			this._providerType = csb.ProviderType;
 		}
 
 		/// <summary>
@@ -243,7 +244,10 @@ namespace altaTec.Data
 				case eDbcnProviderType.Odbc:
 					break;
 				default:
-					ret = new eOleDbDbOperator();
+					// OleDb 按连接字符串的数据库选择操作器：Oracle 之外均为 SQL Server
+					eDbConnectionStringBuilder csb = new eDbConnectionStringBuilder();
+					csb.ConnectionString = _connectionString;
+					ret = csb.DatabaseType == eDatabaseTypes.Oracle ? (eDbOperator)new eOleDbOracleDbOperator() : new eOleDbSqlDbOperator();
 					break;
 			}
 			if(_connectionString.Length > 0)
@@ -267,7 +271,7 @@ namespace altaTec.Data
 					typeName = "altaTec.Data.eOracleDbOperator";
 					break;
 				case eDbcnProviderType.OleDb:
-					typeName = "altaTec.Data.eOleDbDbOperator";
+					typeName = "altaTec.Data.eOleDbSqlDbOperator";
 					break;
 				case eDbcnProviderType.Odbc:
 					typeName = "altaTec.Data.eOdbcDbOperator";

@@ -1,9 +1,14 @@
 using System;
 using System.Data;
 using System.Data.OracleClient;
+using System.Text;
 
 namespace altaTec.Data {
     internal class eOracleDataAdapter : eDataAdapter {
+        /// <summary>
+        /// 最近一次 Fill(DataTable) 使用的适配器，Update 在其上生成命令
+        /// </summary>
+        private OracleDataAdapter _adapter = new OracleDataAdapter();
 
         /// <summary>
         /// 连接字符串
@@ -33,11 +38,10 @@ namespace altaTec.Data {
         /// </summary>
         /// <param name="dataTable">要加载的数据集</param>
         public override void Fill(DataTable dataTable) {
-            using (OracleDataAdapter adapter = new OracleDataAdapter(_selectCommandText, _connectionString)) {
-                adapter.SelectCommand.CommandType = _commandType;
-                FillParameters(adapter.SelectCommand);
-                adapter.Fill(dataTable);
-            }
+            _adapter = new OracleDataAdapter(_selectCommandText, _connectionString);
+            _adapter.SelectCommand.CommandType = _commandType;
+            FillParameters(_adapter.SelectCommand);
+            _adapter.Fill(dataTable);
         }
 
         /// <summary>
@@ -146,6 +150,112 @@ namespace altaTec.Data {
             object objRet = sqlCmd.ExecuteScalar();
             cn.Close();
             return Convert.ToInt32(objRet);
+        }
+
+        /// <summary>
+        /// 将数据表的修改写回数据库
+        /// </summary>
+        /// <param name="dataTable">数据表</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(DataTable dataTable) {
+            SetUpdateCommands(dataTable);
+            return _adapter.Update(dataTable);
+        }
+
+        /// <summary>
+        /// 将数据集中所有表的修改写回数据库
+        /// </summary>
+        /// <param name="dataSet">数据集</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(DataSet dataSet) {
+            int ret = 0;
+            foreach (DataTable dataTable in dataSet.Tables) {
+                ret += Update(dataTable);
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// 将数据集中指定表的修改写回数据库
+        /// </summary>
+        /// <param name="dataSet">数据集</param>
+        /// <param name="srcTable">表名</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(DataSet dataSet, string srcTable) {
+            if (!dataSet.Tables.Contains(srcTable)) {
+                throw new Exception("未找到表[" + srcTable + "]!");
+            }
+            return Update(dataSet.Tables[srcTable]);
+        }
+
+        /// <summary>
+        /// 将数据行的修改写回数据库
+        /// </summary>
+        /// <param name="dataRows">数据行</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(DataRow[] dataRows) {
+            if (dataRows.Length == 0) {
+                return 0;
+            }
+            SetUpdateCommands(dataRows[0].Table);
+            return _adapter.Update(dataRows);
+        }
+
+        /// <summary>
+        /// 有主键时由 OracleCommandBuilder 生成命令；无主键或生成失败时按所有列手工生成更新、删除命令
+        /// </summary>
+        private void SetUpdateCommands(DataTable table) {
+            OracleCommandBuilder cb = new OracleCommandBuilder(_adapter);
+            if (table.PrimaryKey.Length != 0) {
+                try {
+                    cb.GetUpdateCommand();
+                    return;
+                } catch {
+                }
+            }
+            if (string.IsNullOrEmpty(table.TableName)) {
+                throw new Exception("表名未定义！");
+            }
+            OracleCommand update = new OracleCommand();
+            OracleCommand delete = new OracleCommand();
+            StringBuilder sets = new StringBuilder();
+            for (int i = 0; i < table.Columns.Count; i++) {
+                DataColumn dc = table.Columns[i];
+                if (!dc.AutoIncrement) {
+                    sets.AppendFormat("{0}=:p{1},", dc.ColumnName, i);
+                    update.Parameters.Add(string.Format(":p{0}", i), DataTypeConvert.GetOracleDbType(dc), 0, dc.ColumnName).SourceVersion = DataRowVersion.Current;
+                }
+            }
+            string where = GetWhereClause(table, update);
+            GetWhereClause(table, delete);
+            update.CommandText = string.Format("update {0} set {1} where {2}", table.TableName, sets.ToString().TrimEnd(','), where);
+            delete.CommandText = string.Format("delete from {0} where {1}", table.TableName, where);
+            _adapter.UpdateCommand = update;
+            _adapter.DeleteCommand = delete;
+        }
+
+        /// <summary>
+        /// 以原始值比较各列的 where 子句，大对象列不参与比较
+        /// </summary>
+        private string GetWhereClause(DataTable table, OracleCommand cmd) {
+            StringBuilder where = new StringBuilder();
+            for (int i = 0; i < table.Columns.Count; i++) {
+                DataColumn dc = table.Columns[i];
+                OracleType type = DataTypeConvert.GetOracleDbType(dc);
+                if (type == OracleType.Blob || type == OracleType.NClob) {
+                    continue;
+                }
+                if (where.Length > 0) {
+                    where.Append(" and ");
+                }
+                if (dc.AllowDBNull) {
+                    where.AppendFormat("(({0} IS NULL) OR ({0} = :w{1}))", dc.ColumnName, i);
+                } else {
+                    where.AppendFormat("({0} = :w{1})", dc.ColumnName, i);
+                }
+                cmd.Parameters.Add(string.Format(":w{0}", i), type, 0, dc.ColumnName).SourceVersion = DataRowVersion.Original;
+            }
+            return where.ToString();
         }
     }
 }

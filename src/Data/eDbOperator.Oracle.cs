@@ -208,6 +208,103 @@ namespace altaTec.Data {
             }
         }
 
+        /// <summary>
+        /// 返回查询结果的第一行第一列
+        /// </summary>
+        /// <param name="sql">命令参数,使用 :p0、:p1 等预置参数</param>
+        /// <param name="args">参数列表，依次对应 :p0、:p1 等</param>
+        /// <returns>第一行第一列</returns>
+        public override object ExecuteScalar(string sql, params object[] args) {
+            OpenDb();
+            using (OracleCommand cmd = new OracleCommand(sql, _cn)) {
+                if (IsTrans) {
+                    cmd.Transaction = _trans;
+                }
+                for (int i = 0; i < args.Length; i++) {
+                    cmd.Parameters.AddWithValue(string.Format(":p{0}", i), args[i]);
+                }
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        #endregion
+
+        #region ExecuteProcedure、ExecuteProcedureTable、Query
+
+        /// <summary>
+        /// 执行存储过程，返回受影响的记录数
+        /// </summary>
+        /// <param name="procedureName">存储过程名称</param>
+        /// <param name="args">按位置绑定为 p0、p1 等参数</param>
+        /// <returns>受影响的记录数</returns>
+        public override int ExecuteProcedure(string procedureName, params object[] args) {
+            OpenDb();
+            OracleCommand cmd = _cn.CreateCommand();
+            if (IsTrans) {
+                cmd.Transaction = _trans;
+            }
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.CommandText = procedureName;
+            for (int i = 0; i < args.Length; i++) {
+                cmd.Parameters.AddWithValue(string.Format("p{0}", i), args[i]);
+            }
+            int ret = cmd.ExecuteNonQuery();
+            CloseDb();
+            return ret;
+        }
+
+        /// <summary>
+        /// 执行存储过程，返回DataTable；参数名按声明顺序从数据字典读取，参数值按位置绑定
+        /// </summary>
+        /// <param name="procedureName">存储过程名称</param>
+        /// <param name="args">参数值</param>
+        /// <returns>结果集</returns>
+        public override DataTable ExecuteProcedureTable(string procedureName, params object[] args) {
+            DataTable dt = new DataTable();
+            OpenDb();
+            string sql = "select argument_name from user_arguments where object_name=upper(:procName) and argument_name is not null order by position";
+            using (OracleDataAdapter adapter = new OracleDataAdapter(sql, _cn)) {
+                if (IsTrans) {
+                    adapter.SelectCommand.Transaction = _trans;
+                }
+                System.Collections.Generic.IList<string> paramNames = new System.Collections.Generic.List<string>();
+                if (args.Length != 0) {
+                    DataTable dTemp = new DataTable();
+                    adapter.SelectCommand.Parameters.AddWithValue(":procName", procedureName);
+                    adapter.Fill(dTemp);
+                    foreach (DataRow dr in dTemp.Rows) {
+                        paramNames.Add(Convert.ToString(dr[0]));
+                    }
+                }
+                adapter.SelectCommand.Parameters.Clear();
+                adapter.SelectCommand.CommandText = procedureName;
+                adapter.SelectCommand.CommandType = CommandType.StoredProcedure;
+                for (int i = 0; i < paramNames.Count && i < args.Length; i++) {
+                    adapter.SelectCommand.Parameters.AddWithValue(paramNames[i], args[i]);
+                }
+                DataSet ds = new DataSet();
+                adapter.Fill(ds, "_tab1");
+                dt = ds.Tables["_tab1"].Copy();
+            }
+            CloseDb();
+            return dt;
+        }
+
+        /// <summary>
+        /// 执行多个查询语句，每个语句返回一个表
+        /// </summary>
+        /// <param name="sqls">查询语句</param>
+        /// <returns>数据集</returns>
+        public override DataSet Query(params string[] sqls) {
+            DataSet data = new DataSet();
+            foreach (string s in sqls) {
+                DataTable t = data.Tables.Add();
+                OracleDataAdapter ad = new OracleDataAdapter(s, _connectionString);
+                ad.Fill(t);
+            }
+            return data;
+        }
+
         #endregion
 
         #region Append、Write、BulkCopy
@@ -332,6 +429,302 @@ namespace altaTec.Data {
         }
         #endregion
 
+        #region Save、SaveNewest、Rewrite
+
+        /// <summary>
+        /// 根据DataTable的行状态，写入到数据库表中(必须在DataTable中定义TableName和主键)
+        /// </summary>
+        /// <param name="dTable">数据表</param>
+        public override void Save(DataTable dTable) {
+            if (String.IsNullOrEmpty(dTable.TableName)) {
+                throw new Exception("表名未赋值");
+            }
+            if (dTable.PrimaryKey.Length == 0) {
+                throw new Exception("关键字未赋值");
+            }
+            Save(dTable, dTable.TableName, dTable.PrimaryKey[0].ColumnName);
+        }
+
+        /// <summary>
+        /// 根据DataTable的行状态(新增、修改、删除)，合并到数据库表中
+        /// </summary>
+        /// <param name="dTable">数据表</param>
+        /// <param name="tableName">表名</param>
+        /// <param name="primaryKey">关键字段</param>
+        public override void Save(DataTable dTable, string tableName, string primaryKey) {
+            OpenDb();
+            OracleTransaction trans = GetTransaction();
+            try {
+                SaveRows(dTable, tableName, primaryKey, trans);
+                if (_transactionState == TransactionStatus.Auto) {
+                    trans.Commit();
+                }
+            } catch (Exception e) {
+                if (_transactionState == TransactionStatus.Auto) {
+                    trans.Rollback();
+                }
+                throw e;
+            } finally {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 根据DataTable的行状态，在同一事务中写入数据集的所有表
+        /// </summary>
+        /// <param name="dSet">数据集</param>
+        public override void Save(DataSet dSet) {
+            foreach (DataTable dTable in dSet.Tables) {
+                if (String.IsNullOrEmpty(dTable.TableName)) {
+                    throw new Exception("表名未赋值！");
+                }
+                if (dTable.PrimaryKey.Length == 0) {
+                    throw new Exception("至少一个表未指定主键！");
+                }
+            }
+            OpenDb();
+            OracleTransaction trans = GetTransaction();
+            try {
+                foreach (DataTable dTable in dSet.Tables) {
+                    SaveRows(dTable, dTable.TableName, dTable.PrimaryKey[0].ColumnName, trans);
+                }
+                if (_transactionState == TransactionStatus.Auto) {
+                    trans.Commit();
+                }
+            } catch (Exception e) {
+                if (_transactionState == TransactionStatus.Auto) {
+                    trans.Rollback();
+                }
+                throw e;
+            } finally {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 按行状态插入、更新或删除数据行
+        /// </summary>
+        private void SaveRows(DataTable dTable, string tableName, string primaryKey, OracleTransaction trans) {
+            OracleCommand insertCommand = GetInsertCommand(dTable, tableName);
+            OracleCommand updateCommand = GetUpdateCommand(dTable, tableName, primaryKey);
+            OracleCommand deleteCommand = GetDeleteCommand(tableName, primaryKey);
+            insertCommand.Transaction = trans;
+            updateCommand.Transaction = trans;
+            deleteCommand.Transaction = trans;
+            foreach (DataRow row in dTable.Rows) {
+                switch (row.RowState) {
+                    case DataRowState.Added:
+                        InsertDataRow(row, insertCommand);
+                        break;
+                    case DataRowState.Modified:
+                        UpdateDataRow(row, updateCommand, primaryKey);
+                        break;
+                    case DataRowState.Deleted:
+                        DeleteDataRow(row, deleteCommand, primaryKey);
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 先按关键字删除当前行，再插入最新的数据行(不使用事务)
+        /// </summary>
+        /// <param name="dTable">数据表</param>
+        /// <param name="tableName">表名</param>
+        /// <param name="primaryKey">关键字段</param>
+        public override void SaveNewest(DataTable dTable, string tableName, string primaryKey) {
+            try {
+                OpenDb();
+                OracleCommand insertCommand = GetInsertCommand(dTable, tableName);
+                OracleCommand deleteCommand = GetDeleteCommand(tableName, primaryKey);
+                foreach (DataRow row in dTable.Rows) {
+                    DeleteDataRow(row, deleteCommand, primaryKey);
+                    InsertDataRow(row, insertCommand);
+                }
+            } finally {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 删除指定关键字的记录后，将数据表追加写入到数据库表中
+        /// </summary>
+        /// <param name="dTable">数据表</param>
+        /// <param name="tableName">表名</param>
+        /// <param name="keyColumnName">关键字段</param>
+        /// <param name="keyValues">关键字值</param>
+        public override void Rewrite(DataTable dTable, string tableName, string keyColumnName, params object[] keyValues) {
+            bool oldvalue = _autoCloseDb;
+            try {
+                OpenDb();
+                _autoCloseDb = false;
+                Delete(tableName, keyColumnName, keyValues);
+                Append(dTable, tableName);
+            } finally {
+                _autoCloseDb = oldvalue;
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 逐行按关键字删除后重新插入，使数据库中的行与DataTable一致
+        /// </summary>
+        /// <param name="dTable">数据表</param>
+        /// <param name="tableName">表名</param>
+        /// <param name="primaryKey">关键字段</param>
+        public override void Rewrite(DataTable dTable, string tableName, string primaryKey) {
+            OpenDb();
+            OracleTransaction trans = GetTransaction();
+            try {
+                OracleCommand insertCommand = GetInsertCommand(dTable, tableName);
+                OracleCommand deleteCommand = GetDeleteCommand(tableName, primaryKey);
+                insertCommand.Transaction = trans;
+                deleteCommand.Transaction = trans;
+                foreach (DataRow row in dTable.Rows) {
+                    DeleteDataRow(row, deleteCommand, primaryKey);
+                    InsertDataRow(row, insertCommand);
+                }
+                if (_transactionState == TransactionStatus.Auto) {
+                    trans.Commit();
+                }
+            } catch (Exception e) {
+                if (_transactionState == TransactionStatus.Auto) {
+                    trans.Rollback();
+                }
+                throw e;
+            } finally {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 按表名和主键重写数据库表(必须在DataTable中定义TableName和主键)
+        /// </summary>
+        /// <param name="dTable">数据表</param>
+        public override void Rewrite(DataTable dTable) {
+            if (String.IsNullOrEmpty(dTable.TableName)) {
+                throw new Exception("未指定表名");
+            }
+            if (dTable.PrimaryKey.Length == 0) {
+                throw new Exception("未指定主键");
+            }
+            Rewrite(dTable, dTable.TableName, dTable.PrimaryKey[0].ColumnName);
+        }
+        #endregion
+
+        #region Delete、Update、Insert
+
+        /// <summary>
+        /// 从表中根据关键字段删除记录
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <param name="primaryKey">关键字段名</param>
+        /// <param name="keyValue">关键字值</param>
+        /// <returns>删除的记录数</returns>
+        public override int Delete(string tableName, string primaryKey, params object[] keyValue) {
+            OpenDb();
+            int ret = 0;
+            OracleCommand deleteCommand = GetDeleteCommand(tableName, primaryKey);
+            foreach (object o in keyValue) {
+                deleteCommand.Parameters.Clear();
+                deleteCommand.Parameters.AddWithValue(":keyvalue", o);
+                ret += deleteCommand.ExecuteNonQuery();
+            }
+            CloseDb();
+            return ret;
+        }
+
+        /// <summary>
+        /// 将数据行立即更新到数据库
+        /// </summary>
+        /// <param name="row">数据行</param>
+        /// <param name="tableName">表名</param>
+        /// <param name="primaryKey">关键字段</param>
+        public override void Update(DataRow row, string tableName, string primaryKey) {
+            OpenDb();
+            OracleCommand updateCommand = GetUpdateCommand(row.Table, tableName, primaryKey);
+            UpdateDataRow(row, updateCommand, primaryKey);
+            CloseDb();
+        }
+
+        /// <summary>
+        /// 使用参数化命令，插入值
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <param name="columns">字段列表</param>
+        /// <param name="values">值列表，依次对应 :p0、:p1 等</param>
+        /// <returns>插入的记录数</returns>
+        public override int Insert(string tableName, string[] columns, object[] values) {
+            try {
+                OpenDb();
+                using (OracleCommand cmd = new OracleCommand()) {
+                    if (IsTrans) {
+                        cmd.Transaction = _trans;
+                    }
+                    StringBuilder cols = new StringBuilder();
+                    StringBuilder pars = new StringBuilder();
+                    for (int i = 0; i < columns.Length; i++) {
+                        cols.Append(columns[i]).Append(",");
+                        pars.AppendFormat(":p{0},", i);
+                    }
+                    cmd.CommandText = string.Format("insert into {0}({1}) values({2})", tableName, cols.ToString().TrimEnd(','), pars.ToString().TrimEnd(','));
+                    for (int i = 0; i < values.Length; ++i) {
+                        cmd.Parameters.AddWithValue(string.Format(":p{0}", i), values[i]);
+                    }
+                    cmd.Connection = _cn;
+                    return cmd.ExecuteNonQuery();
+                }
+            } finally {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 使用参数化命令，按条件更新指定字段的值
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <param name="columns">字段列表</param>
+        /// <param name="values">值列表</param>
+        /// <param name="where">更新条件</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(string tableName, string[] columns, object[] values, string where) {
+            try {
+                OpenDb();
+                using (OracleCommand cmd = GetUpdateCommand(tableName, columns, values, where)) {
+                    return cmd.ExecuteNonQuery();
+                }
+            } finally {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 使用参数化命令，按关键字值逐条更新指定字段的值
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <param name="columns">字段列表</param>
+        /// <param name="values">值列表</param>
+        /// <param name="primaryKey">关键字段名</param>
+        /// <param name="keyValue">关键字值</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(string tableName, string[] columns, object[] values, string primaryKey, params object[] keyValue) {
+            try {
+                OpenDb();
+                int ret = 0;
+                using (OracleCommand cmd = GetUpdateCommand(tableName, columns, values, primaryKey + "=:keyvalue")) {
+                    OracleParameter key = cmd.Parameters.AddWithValue(":keyvalue", DBNull.Value);
+                    foreach (object o in keyValue) {
+                        key.Value = o;
+                        ret += cmd.ExecuteNonQuery();
+                    }
+                }
+                return ret;
+            } finally {
+                CloseDb();
+            }
+        }
+        #endregion
+
         #region GetTableSchema
 
         /// <summary>
@@ -351,6 +744,20 @@ namespace altaTec.Data {
         /// <returns>表架构信息</returns>
         public override DataTable GetTableSchema(string tableName, CommandBehavior behavior) {
             return GetSchemaTable(tableName, behavior);
+        }
+
+        /// <summary>
+        /// 检查数据表的结构，并标记自增列
+        /// </summary>
+        /// <param name="table">数据表</param>
+        /// <param name="tableName">表名</param>
+        public override void CheckTableSchema(DataTable table, string tableName) {
+            DataTable schema = GetSchemaTable(tableName, CommandBehavior.KeyInfo);
+            foreach (DataRow dr in schema.Rows) {
+                if (Convert.ToBoolean(dr["IsAutoIncrement"])) {
+                    table.Columns[dr["ColumnName"].ToString()].AutoIncrement = true;
+                }
+            }
         }
         #endregion
 
@@ -575,6 +982,14 @@ namespace altaTec.Data {
         #region Download、Upload、GetMaxID
 
         /// <summary>
+        /// System.Data.OracleClient 不提供数据源枚举器，返回空列表
+        /// </summary>
+        /// <returns>空数组</returns>
+        public override string[] GetDataSources() {
+            return new string[0];
+        }
+
+        /// <summary>
         /// 下载上传的文件
         /// </summary>
         /// <param name="fileName">文件名称</param>
@@ -727,6 +1142,61 @@ namespace altaTec.Data {
             updateCommand.Parameters.AddWithValue(":keyvalue", row[primaryKey]);
 
             return updateCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// 创建一个删除命令
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <param name="primaryKey">主键列</param>
+        /// <returns>Delete命令</returns>
+        private OracleCommand GetDeleteCommand(string tableName, string primaryKey) {
+            OracleCommand deleteCommand = new OracleCommand();
+            deleteCommand.CommandText = string.Format("delete from {0} where {1}= :keyvalue", tableName, primaryKey);
+            deleteCommand.Connection = _cn;
+            if (IsTrans) {
+                deleteCommand.Transaction = _trans;
+            }
+            return deleteCommand;
+        }
+
+        /// <summary>
+        /// 从数据库中删除一行数据；已删除或已修改的行使用原始的关键字值
+        /// </summary>
+        /// <param name="row">行对象</param>
+        /// <param name="deleteCommand">删除命令</param>
+        /// <param name="primaryKey">主键名称</param>
+        /// <returns>int</returns>
+        private int DeleteDataRow(DataRow row, OracleCommand deleteCommand, string primaryKey) {
+            deleteCommand.Parameters.Clear();
+            switch (row.RowState) {
+                case DataRowState.Detached:
+                case DataRowState.Added:
+                    deleteCommand.Parameters.AddWithValue(":keyvalue", row[primaryKey]);
+                    break;
+                default:
+                    deleteCommand.Parameters.AddWithValue(":keyvalue", row[primaryKey, DataRowVersion.Original]);
+                    break;
+            }
+            return deleteCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// 创建按条件更新指定字段的命令，值按 :p0、:p1 等绑定
+        /// </summary>
+        private OracleCommand GetUpdateCommand(string tableName, string[] columns, object[] values, string where) {
+            OracleCommand updateCommand = new OracleCommand();
+            StringBuilder sbSetCmd = new StringBuilder();
+            for (int i = 0; i < columns.Length; i++) {
+                sbSetCmd.AppendFormat("{0}=:p{1},", columns[i], i);
+                updateCommand.Parameters.AddWithValue(string.Format(":p{0}", i), values[i]);
+            }
+            updateCommand.CommandText = string.Format("update {0} set {1} where {2}", tableName, sbSetCmd.ToString().TrimEnd(','), where);
+            updateCommand.Connection = _cn;
+            if (IsTrans) {
+                updateCommand.Transaction = _trans;
+            }
+            return updateCommand;
         }
 
         /// <summary>

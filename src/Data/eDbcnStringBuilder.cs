@@ -198,6 +198,7 @@ namespace altaTec.Data
                 case eDbcnProviders.altaTecDbServiceForSql:
                 case eDbcnProviders.altaTecDbServiceForOracle:
                 case eDbcnProviders.altaTecDbService2ForSql:
+                case eDbcnProviders.altaTecDbService2ForOracle:
                      connectionString=string.Format("{0}|{1}|{2}",server,database,pwd);
                     break;
                 case eDbcnProviders.OleDbForSqlBySSPI:

@@ -4,14 +4,13 @@ using System.Text;
 using System.Data.OleDb;
 using System.Data;
 using System.Data.Common;
-using altaTec.Core;
 
 namespace altaTec.Data
 {
     /// <summary>
-    /// OleDB访问数据库操作
+    /// OleDB访问数据库操作，数据库相关的成员由 eOleDbSqlDbOperator、eOleDbOracleDbOperator 实现
     /// </summary>
-    class eOleDbDbOperator : eDbOperator
+    abstract class eOleDbDbOperator : eDbOperator
     {
 
         #region 构造
@@ -1000,6 +999,86 @@ namespace altaTec.Data
 
                 return cmd.ExecuteNonQuery();
             }
+        }
+
+        public override int Update(string tableName, string[] columns, object[] values, string where)
+        {
+            try
+            {
+                OpenDb();
+                using (OleDbCommand cmd = GetUpdateCommand(tableName, columns, values, where))
+                    return cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                CloseDb();
+            }
+        }
+
+        public override int Update(string tableName, string[] columns, object[] values, string primaryKey, params object[] keyValue)
+        {
+            try
+            {
+                OpenDb();
+                int ret = 0;
+                using (OleDbCommand cmd = GetUpdateCommand(tableName, columns, values, primaryKey + "=?"))
+                {
+                    // The key is the last positional parameter, after the values of the set list.
+                    OleDbParameter key = cmd.Parameters.AddWithValue("keyvalue", DBNull.Value);
+                    foreach (object o in keyValue)
+                    {
+                        key.Value = o;
+                        ret += cmd.ExecuteNonQuery();
+                    }
+                }
+                return ret;
+            }
+            finally
+            {
+                CloseDb();
+            }
+        }
+
+        private OleDbCommand GetUpdateCommand(string tableName, string[] columns, object[] values, string where)
+        {
+            OleDbCommand cmd = new OleDbCommand();
+            StringBuilder sets = new StringBuilder();
+            for (int i = 0; i < columns.Length; i++)
+            {
+                sets.Append(columns[i]).Append("=?,");
+                cmd.Parameters.AddWithValue(string.Format("p{0}", i), values[i]);
+            }
+            cmd.CommandText = string.Format("update {0} set {1} where {2}", tableName, sets.ToString().TrimEnd(','), where);
+            cmd.Connection = _cn;
+            if (IsTrans)
+                cmd.Transaction = _trans;
+            return cmd;
+        }
+
+        /// <summary>
+        /// 获取OleDb枚举器可以列出的数据源
+        /// </summary>
+        public override string[] GetDataSources()
+        {
+            DataTable dt = new OleDbEnumerator().GetElements();
+            string[] sources = new string[dt.Rows.Count];
+            for (int i = 0; i < dt.Rows.Count; i++)
+                sources[i] = Convert.ToString(dt.Rows[i]["SOURCES_NAME"]);
+            return sources;
+        }
+
+        /// <summary>
+        /// 文件下载由Web服务操作器提供，此处返回null
+        /// </summary>
+        public override byte[] Download(string fileName) {
+            return null;
+        }
+
+        /// <summary>
+        /// 文件上载由Web服务操作器提供，此处返回null
+        /// </summary>
+        public override string Upload(byte[] fileStream, string fileName) {
+            return null;
         }
 
         public override string TryConnect() {

@@ -5,6 +5,9 @@ namespace altaTec.Data
 {
     class eOleDbOracleDbOperator : eOleDbDbOperator
     {
+        public eOleDbOracleDbOperator() : this(string.Empty)
+        { }
+
         public eOleDbOracleDbOperator(string connectionString)
         {
             _connectionString = connectionString;

@@ -6,6 +6,9 @@ namespace altaTec.Data
 {
     class eOleDbSqlDbOperator : eOleDbDbOperator
     {
+        public eOleDbSqlDbOperator() : this(string.Empty)
+        { }
+
         public eOleDbSqlDbOperator(string connectionString)
         {
             _connectionString = connectionString;

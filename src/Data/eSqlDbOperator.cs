@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Data.Sql;
 using System.Data;
 using System.Text;
 using System.Data.Common;
@@ -1400,7 +1401,116 @@ namespace altaTec.Data
             }
         }
 
+        /// <summary>
+        /// 使用参数化命令，按条件更新指定字段的值
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <param name="columns">字段列表</param>
+        /// <param name="values">值列表</param>
+        /// <param name="where">更新条件</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(string tableName, string[] columns, object[] values, string where)
+        {
+            try
+            {
+                OpenDb();
+                using (SqlCommand cmd = GetUpdateCommand(tableName, columns, values, where))
+                {
+                    return cmd.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 使用参数化命令，按关键字值逐条更新指定字段的值
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <param name="columns">字段列表</param>
+        /// <param name="values">值列表</param>
+        /// <param name="primaryKey">关键字段名</param>
+        /// <param name="keyValue">关键字值</param>
+        /// <returns>受影响的记录数</returns>
+        public override int Update(string tableName, string[] columns, object[] values, string primaryKey, params object[] keyValue)
+        {
+            try
+            {
+                OpenDb();
+                int ret = 0;
+                using (SqlCommand cmd = GetUpdateCommand(tableName, columns, values, primaryKey + "=@keyvalue"))
+                {
+                    SqlParameter key = cmd.Parameters.AddWithValue("@keyvalue", DBNull.Value);
+                    foreach (object o in keyValue)
+                    {
+                        key.Value = o;
+                        ret += cmd.ExecuteNonQuery();
+                    }
+                }
+                return ret;
+            }
+            finally
+            {
+                CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 构建按条件更新指定字段的SqlCommand命令，值按 @p0、@p1... 绑定
+        /// </summary>
+        private SqlCommand GetUpdateCommand(string tableName, string[] columns, object[] values, string where)
+        {
+            SqlCommand cmd = new SqlCommand();
+            StringBuilder sets = new StringBuilder();
+            for (int i = 0; i < columns.Length; i++)
+            {
+                sets.AppendFormat("{0}=@p{1},", columns[i], i);
+                cmd.Parameters.AddWithValue(string.Format("@p{0}", i), values[i]);
+            }
+            cmd.CommandText = string.Format("update {0} set {1} where {2}", tableName, sets.ToString().TrimEnd(','), where);
+            cmd.Connection = _cn;
+            if (IsTrans)
+            {
+                cmd.Transaction = _trans;
+            }
+            return cmd;
+        }
+
         #endregion
+
+        /// <summary>
+        /// 获取SqlClient可以枚举到的SQL Server数据源（服务器\实例）
+        /// </summary>
+        /// <returns></returns>
+        public override string[] GetDataSources()
+        {
+            DataTable dt = SqlDataSourceEnumerator.Instance.GetDataSources();
+            string[] names = new string[dt.Rows.Count];
+            for (int i = 0; i < dt.Rows.Count; i++)
+            {
+                string instance = Convert.ToString(dt.Rows[i]["InstanceName"]);
+                names[i] = Convert.ToString(dt.Rows[i]["ServerName"]) + (string.IsNullOrEmpty(instance) ? "" : "\\" + instance);
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// 文件下载由Web服务操作器提供，此处返回null
+        /// </summary>
+        public override byte[] Download(string fileName)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// 文件上载由Web服务操作器提供，此处返回null
+        /// </summary>
+        public override string Upload(byte[] fileStream, string fileName)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 获取数据表的最大的唯一ID，即取值的最大值+1

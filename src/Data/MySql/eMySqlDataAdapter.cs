@@ -2,12 +2,18 @@ using System;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data;
+using System.Text;
 using MySql.Data.MySqlClient;
 
 namespace altaTec.Data.MySql
 {
     class eMySqlDataAdapter:eDataAdapter
     {
+        /// <summary>
+        /// 最近一次 Fill(DataTable) 使用的适配器，Update 在其上生成命令
+        /// </summary>
+        private MySqlDataAdapter _adapter = new MySqlDataAdapter();
+
         public override string ConnectionString
         {
             get
@@ -25,21 +31,19 @@ namespace altaTec.Data.MySql
             int i_param = 0;
             while (_regexPlaceholder.IsMatch(_selectCommandText))
             {
-                _selectCommandText = _regexPlaceholder.Replace(_selectCommandText, string.Format(":p{0} ", i_param), 1);
+                _selectCommandText = _regexPlaceholder.Replace(_selectCommandText, string.Format("@p{0} ", i_param), 1);
                 i_param++;
             }
         }
 
         public override void Fill(DataTable dataTable)
         {
-            using (MySqlDataAdapter adapter = new MySqlDataAdapter(_selectCommandText, _connectionString))
-            {
-                adapter.SelectCommand.CommandType = _commandType;
+            _adapter = new MySqlDataAdapter(_selectCommandText, _connectionString);
+            _adapter.SelectCommand.CommandType = _commandType;
 
-                FillParameters(adapter.SelectCommand);
+            FillParameters(_adapter.SelectCommand);
 
-                adapter.Fill(dataTable);
-            }
+            _adapter.Fill(dataTable);
 
         }
 
@@ -50,7 +54,8 @@ namespace altaTec.Data.MySql
 
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize, string keyColumn, out int recordCount)
         {
-            string sql = "select top {0} * from ({1}) t1 where {2} not in(select top {3} {2} from({1}) t2 {4}) {4}";
+            // MySQL 以 limit 偏移量,行数 分页
+            string sql = "select * from ({1}) t1 {4} limit {3},{0}";
 
             sql = string.Format(sql, pageSize, _searchText, keyColumn, pageSize * (pageIndex - 1),_sortText);
 
@@ -128,6 +133,120 @@ namespace altaTec.Data.MySql
             object ret = command.ExecuteScalar();
             connection.Close();
             return Convert.ToInt32(ret);
+        }
+
+        public override int Update(DataTable dataTable)
+        {
+            SetUpdateCommands(dataTable);
+            return _adapter.Update(dataTable);
+        }
+
+        public override int Update(DataSet dataSet)
+        {
+            int ret = 0;
+            foreach (DataTable dataTable in dataSet.Tables)
+            {
+                ret += Update(dataTable);
+            }
+            return ret;
+        }
+
+        public override int Update(DataSet dataSet, string srcTable)
+        {
+            if (!dataSet.Tables.Contains(srcTable))
+            {
+                throw new Exception("未找到表[" + srcTable + "]!");
+            }
+            return Update(dataSet.Tables[srcTable]);
+        }
+
+        public override int Update(DataRow[] dataRows)
+        {
+            if (dataRows.Length == 0)
+            {
+                return 0;
+            }
+            SetUpdateCommands(dataRows[0].Table);
+            return _adapter.Update(dataRows);
+        }
+
+        /// <summary>
+        /// 有主键时由 MySqlCommandBuilder 生成命令；无主键或生成失败时按所有列手工生成更新、删除命令
+        /// </summary>
+        private void SetUpdateCommands(DataTable table)
+        {
+            MySqlCommandBuilder builder = new MySqlCommandBuilder(_adapter);
+            if (table.PrimaryKey.Length != 0)
+            {
+                try
+                {
+                    builder.GetUpdateCommand();
+                    return;
+                }
+                catch
+                {
+                }
+            }
+            if (string.IsNullOrEmpty(table.TableName))
+            {
+                throw new Exception("表名未定义！");
+            }
+            MySqlCommand update = new MySqlCommand();
+            MySqlCommand delete = new MySqlCommand();
+            StringBuilder sets = new StringBuilder();
+            for (int i = 0; i < table.Columns.Count; i++)
+            {
+                DataColumn column = table.Columns[i];
+                if (!column.AutoIncrement)
+                {
+                    sets.AppendFormat("{0}=@p{1},", column.ColumnName, i);
+                    AddSourceParameter(update, string.Format("@p{0}", i), column, DataRowVersion.Current);
+                }
+            }
+            string where = GetWhereClause(table, update);
+            GetWhereClause(table, delete);
+            update.CommandText = string.Format("update {0} set {1} where {2}", table.TableName, sets.ToString().TrimEnd(','), where);
+            delete.CommandText = string.Format("delete from {0} where {1}", table.TableName, where);
+            _adapter.UpdateCommand = update;
+            _adapter.DeleteCommand = delete;
+        }
+
+        /// <summary>
+        /// 以原始值比较各列的 where 子句，二进制与长文本列不参与比较
+        /// </summary>
+        private string GetWhereClause(DataTable table, MySqlCommand command)
+        {
+            StringBuilder where = new StringBuilder();
+            for (int i = 0; i < table.Columns.Count; i++)
+            {
+                DataColumn column = table.Columns[i];
+                if (column.DataType == typeof(byte[]) || (column.DataType == typeof(string) && column.MaxLength >= 10000))
+                {
+                    continue;
+                }
+                if (where.Length > 0)
+                {
+                    where.Append(" and ");
+                }
+                if (column.AllowDBNull)
+                {
+                    where.AppendFormat("(({0} IS NULL) OR ({0} = @w{1}))", column.ColumnName, i);
+                }
+                else
+                {
+                    where.AppendFormat("({0} = @w{1})", column.ColumnName, i);
+                }
+                AddSourceParameter(command, string.Format("@w{0}", i), column, DataRowVersion.Original);
+            }
+            return where.ToString();
+        }
+
+        private void AddSourceParameter(MySqlCommand command, string name, DataColumn column, DataRowVersion version)
+        {
+            MySqlParameter param = new MySqlParameter(name, null);
+            param.SourceColumn = column.ColumnName;
+            param.SourceVersion = version;
+            command.Parameters.Add(param);
         }
     }
 }

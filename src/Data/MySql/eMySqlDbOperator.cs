@@ -38,9 +38,8 @@ namespace altaTec.Data.MySql
         public eMySqlDbOperator(string connectionString)
         {
             base._connectionString = connectionString;
-            // The constructor and the DbType property both report Oracle, not MySQL, so callers
-            // that switch on DbType treat this operator as Oracle.
-            base._dbType = eDatabaseTypes.Oracle;
+            base._dbType = eDatabaseTypes.MySQL;
+            base._isolationLevel = IsolationLevel.ReadCommitted;
         }
         #endregion
 
@@ -51,7 +50,7 @@ namespace altaTec.Data.MySql
         /// </summary>
         public override eDatabaseTypes DbType
         {
-            get { return eDatabaseTypes.Oracle; }
+            get { return eDatabaseTypes.MySQL; }
         }
 
         /// <summary>
@@ -129,9 +128,9 @@ namespace altaTec.Data.MySql
         public override void BeginTrans()
         {
             this.OpenConnection();
-            // The parameterless overload asks for IsolationLevel.Chaos. Pass an explicit level
-            // through the other overload to control isolation.
-            this._trans = this._cn.BeginTransaction(System.Data.IsolationLevel.Chaos);
+            // The parameterless overload uses the operator's isolation level (ReadCommitted). Pass
+            // an explicit level through the other overload to control isolation.
+            this._trans = this._cn.BeginTransaction(this._isolationLevel);
         }
         public override void BeginTrans(System.Data.IsolationLevel level)
         {
@@ -294,7 +293,57 @@ namespace altaTec.Data.MySql
         /// <param name="primaryKey">主关键字</param>
         public override void Save(DataTable dTable, string tableName, string primaryKey)
         {
-            throw new System.NotImplementedException();
+            this.OpenDb();
+            MySqlTransaction trans = this.EnabledTrans ? this._trans :
+                   this._cn.BeginTransaction(this._isolationLevel);
+            try
+            {
+                this.SaveRows(dTable, tableName, primaryKey, trans);
+                if (!this.EnabledTrans)
+                {
+                    trans.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!this.EnabledTrans)
+                {
+                    trans.Rollback();
+                }
+                throw ex;
+            }
+            finally
+            {
+                this.CloseDb();
+            }
+        }
+
+        /// <summary>
+        /// 按行状态插入、更新或删除数据行；未修改的行不写入
+        /// </summary>
+        private void SaveRows(DataTable dTable, string tableName, string primaryKey, MySqlTransaction trans)
+        {
+            MySqlCommand insertCommand = this.GetInsertCommand(dTable, tableName);
+            MySqlCommand updateCommand = this.GetUpdateCommand(dTable, tableName, primaryKey);
+            MySqlCommand deleteCommand = this.GetDeleteCommand(tableName, primaryKey);
+            insertCommand.Transaction = trans;
+            updateCommand.Transaction = trans;
+            deleteCommand.Transaction = trans;
+            foreach (DataRow row in dTable.Rows)
+            {
+                switch (row.RowState)
+                {
+                    case DataRowState.Added:
+                        this.InsertDataRow(row, insertCommand);
+                        break;
+                    case DataRowState.Modified:
+                        this.UpdateDataRow(row, updateCommand, primaryKey);
+                        break;
+                    case DataRowState.Deleted:
+                        this.DeleteDataRow(row, deleteCommand, primaryKey);
+                        break;
+                }
+            }
         }
 
         public override void Save(DataTable dTable)
@@ -310,22 +359,103 @@ namespace altaTec.Data.MySql
                 throw new Exception("关键字未赋值");
             }
 
-            throw new System.NotImplementedException();
+            this.Save(dTable, dTable.TableName, dTable.PrimaryKey[0].ColumnName);
         }
 
+        /// <summary>
+        /// 数据集中的各表在同一事务中按行状态存至数据库
+        /// </summary>
+        /// <param name="dSet"></param>
         public override void Save(DataSet dSet)
         {
-            throw new System.NotImplementedException();
+            foreach (DataTable dTable in dSet.Tables)
+            {
+                if (string.IsNullOrEmpty(dTable.TableName))
+                {
+                    throw new Exception("表名未赋值！");
+                }
+                else if (dTable.PrimaryKey.Length == 0)
+                {
+                    throw new Exception("至少一个表未指定主键！");
+                }
+            }
+
+            this.OpenDb();
+            MySqlTransaction trans = this.EnabledTrans ? this._trans :
+                   this._cn.BeginTransaction(this._isolationLevel);
+            try
+            {
+                foreach (DataTable dTable in dSet.Tables)
+                {
+                    this.SaveRows(dTable, dTable.TableName, dTable.PrimaryKey[0].ColumnName, trans);
+                }
+                if (!this.EnabledTrans)
+                {
+                    trans.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!this.EnabledTrans)
+                {
+                    trans.Rollback();
+                }
+                throw ex;
+            }
+            finally
+            {
+                this.CloseDb();
+            }
         }
 
+        /// <summary>
+        /// 逐行先按关键字删除再插入最新的数据行，不使用事务
+        /// </summary>
+        /// <param name="dTable"></param>
+        /// <param name="tableName"></param>
+        /// <param name="primaryKey"></param>
         public override void SaveNewest(DataTable dTable, string tableName, string primaryKey)
         {
-            throw new System.NotImplementedException();
+            try
+            {
+                this.OpenDb();
+                MySqlCommand insertCommand = this.GetInsertCommand(dTable, tableName);
+                MySqlCommand deleteCommand = this.GetDeleteCommand(tableName, primaryKey);
+                foreach (DataRow row in dTable.Rows)
+                {
+                    this.DeleteDataRow(row, deleteCommand, primaryKey);
+                    this.InsertDataRow(row, insertCommand);
+                }
+            }
+            finally
+            {
+                this.CloseDb();
+            }
         }
 
+        /// <summary>
+        /// 删除指定关键字的记录后，追加写入数据表
+        /// </summary>
+        /// <param name="dTable"></param>
+        /// <param name="tableName"></param>
+        /// <param name="keyColumnName"></param>
+        /// <param name="keyValues"></param>
         public override void Rewrite(DataTable dTable, string tableName, string keyColumnName, params object[] keyValues)
         {
-            throw new System.NotImplementedException();
+            bool oldValue = this._autoCloseDb;
+            try
+            {
+                this.OpenDb();
+                // Delete and Append share the open connection.
+                this._autoCloseDb = false;
+                this.Delete(tableName, keyColumnName, keyValues);
+                this.Append(dTable, tableName);
+            }
+            finally
+            {
+                this._autoCloseDb = oldValue;
+                this.CloseDb();
+            }
         }
 
         /// <summary>
@@ -336,12 +466,50 @@ namespace altaTec.Data.MySql
         /// <param name="primaryKey"></param>
         public override void Rewrite(DataTable dTable, string tableName, string primaryKey)
         {
-            throw new System.NotImplementedException();
+            this.OpenDb();
+            MySqlTransaction trans = this.EnabledTrans ? this._trans :
+                   this._cn.BeginTransaction(this._isolationLevel);
+            try
+            {
+                MySqlCommand insertCommand = this.GetInsertCommand(dTable, tableName);
+                MySqlCommand deleteCommand = this.GetDeleteCommand(tableName, primaryKey);
+                insertCommand.Transaction = trans;
+                deleteCommand.Transaction = trans;
+                foreach (DataRow row in dTable.Rows)
+                {
+                    this.DeleteDataRow(row, deleteCommand, primaryKey);
+                    this.InsertDataRow(row, insertCommand);
+                }
+                if (!this.EnabledTrans)
+                {
+                    trans.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!this.EnabledTrans)
+                {
+                    trans.Rollback();
+                }
+                throw ex;
+            }
+            finally
+            {
+                this.CloseDb();
+            }
         }
 
         public override void Rewrite(DataTable dTable)
         {
-            throw new System.NotImplementedException();
+            if (string.IsNullOrEmpty(dTable.TableName))
+            {
+                throw new Exception("未指定表名");
+            }
+            else if (dTable.PrimaryKey.Length == 0)
+            {
+                throw new Exception("未指定主键");
+            }
+            this.Rewrite(dTable, dTable.TableName, dTable.PrimaryKey[0].ColumnName);
         }
 
         /// <summary>
@@ -494,14 +662,40 @@ namespace altaTec.Data.MySql
             }
         }
 
+        /// <summary>
+        /// 按关键字值删除记录
+        /// </summary>
+        /// <param name="tableName"></param>
+        /// <param name="primaryKey"></param>
+        /// <param name="keyValue"></param>
+        /// <returns>删除的记录数</returns>
         public override int Delete(string tableName, string primaryKey, params object[] keyValue)
         {
-            throw new System.NotImplementedException();
+            this.OpenDb();
+            int ret = 0;
+            MySqlCommand deleteCommand = this.GetDeleteCommand(tableName, primaryKey);
+            foreach (object o in keyValue)
+            {
+                deleteCommand.Parameters.Clear();
+                deleteCommand.Parameters.AddWithValue("@keyvalue", o);
+                ret += deleteCommand.ExecuteNonQuery();
+            }
+            this.CloseDb();
+            return ret;
         }
 
+        /// <summary>
+        /// 将数据行立即更新到数据库
+        /// </summary>
+        /// <param name="row"></param>
+        /// <param name="tableName"></param>
+        /// <param name="primaryKey"></param>
         public override void Update(DataRow row, string tableName, string primaryKey)
         {
-            throw new System.NotImplementedException();
+            this.OpenDb();
+            MySqlCommand updateCommand = this.GetUpdateCommand(row.Table, tableName, primaryKey);
+            this.UpdateDataRow(row, updateCommand, primaryKey);
+            this.CloseDb();
         }
 
         /// <summary>
@@ -532,7 +726,15 @@ namespace altaTec.Data.MySql
         /// <param name="tableName"></param>
         public override void CheckTableSchema(DataTable table, string tableName)
         {
-            throw new System.NotImplementedException();
+            // Auto-increment columns are flagged so the insert and update commands skip them.
+            DataTable schema = this.GetSchemaTable(tableName, CommandBehavior.KeyInfo);
+            foreach (DataRow dr in schema.Rows)
+            {
+                if (Convert.ToBoolean(dr["IsAutoIncrement"]))
+                {
+                    table.Columns[dr["ColumnName"].ToString()].AutoIncrement = true;
+                }
+            }
         }
 
         /// <summary>
@@ -543,7 +745,22 @@ namespace altaTec.Data.MySql
         /// <returns></returns>
         public override int ExecuteProcedure(string procedureName, params object[] args)
         {
-            throw new System.NotImplementedException();
+            this.OpenDb();
+            MySqlCommand cmd = this._cn.CreateCommand();
+            if (this.IsTrans)
+            {
+                cmd.Transaction = this._trans;
+            }
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.CommandText = procedureName;
+            for (int i = 0; i < args.Length; i++)
+            {
+                // Bound by position as @p0, @p1 and so on, so the procedure declares those names.
+                cmd.Parameters.AddWithValue(string.Format("@p{0}", i), args[i]);
+            }
+            int ret = cmd.ExecuteNonQuery();
+            this.CloseDb();
+            return ret;
         }
 
         /// <summary>
@@ -554,7 +771,41 @@ namespace altaTec.Data.MySql
         /// <returns></returns>
         public override DataTable ExecuteProcedureTable(string procedureName, params object[] args)
         {
-            throw new System.NotImplementedException();
+            DataTable dt = new DataTable();
+            this.OpenDb();
+            // The procedure's parameter names are read from the catalog in declaration order, so
+            // the arguments bind by position.
+            string sql = "select parameter_name from information_schema.parameters where specific_schema=database() and specific_name=@procName and ordinal_position>0 order by ordinal_position";
+            using (MySqlDataAdapter adapter = new MySqlDataAdapter(sql, this._cn))
+            {
+                if (this.IsTrans)
+                {
+                    adapter.SelectCommand.Transaction = this._trans;
+                }
+                System.Collections.Generic.IList<string> paramNames = new System.Collections.Generic.List<string>();
+                if (args.Length != 0)
+                {
+                    DataTable dTemp = new DataTable();
+                    adapter.SelectCommand.Parameters.AddWithValue("@procName", procedureName);
+                    adapter.Fill(dTemp);
+                    foreach (DataRow dr in dTemp.Rows)
+                    {
+                        paramNames.Add(Convert.ToString(dr[0]));
+                    }
+                }
+                adapter.SelectCommand.Parameters.Clear();
+                adapter.SelectCommand.CommandText = procedureName;
+                adapter.SelectCommand.CommandType = CommandType.StoredProcedure;
+                for (int i = 0; i < paramNames.Count && i < args.Length; i++)
+                {
+                    adapter.SelectCommand.Parameters.AddWithValue("@" + paramNames[i], args[i]);
+                }
+                DataSet ds = new DataSet();
+                adapter.Fill(ds, "_tab1");
+                dt = ds.Tables["_tab1"].Copy();
+            }
+            this.CloseDb();
+            return dt;
         }
 
         /// <summary>
@@ -564,7 +815,15 @@ namespace altaTec.Data.MySql
         /// <returns></returns>
         public override DataSet Query(params string[] sqls)
         {
-            throw new System.NotImplementedException();
+            DataSet data = new DataSet();
+            foreach (string sql in sqls)
+            {
+                // Each adapter opens its own connection, outside any open transaction.
+                DataTable table = data.Tables.Add();
+                MySqlDataAdapter adapter = new MySqlDataAdapter(sql, this._connectionString);
+                adapter.Fill(table);
+            }
+            return data;
         }
 
         public override DataTable ExecuteTable(string sql)
@@ -629,9 +888,9 @@ namespace altaTec.Data.MySql
 
                 for (int i = 0; i < args.Length; i++)
                 {
-                    // Arguments are named :c0, :c1 and so on by position, so the SQL must use
+                    // Arguments are named @c0, @c1 and so on by position, so the SQL must use
                     // those names.
-                    adapter.SelectCommand.Parameters.AddWithValue(string.Format(":c{0}", i),args[i]);
+                    adapter.SelectCommand.Parameters.AddWithValue(string.Format("@c{0}", i),args[i]);
                 }
 
                 DataSet dSet = new DataSet();
@@ -757,22 +1016,21 @@ namespace altaTec.Data.MySql
             using (MySqlCommand cmd = new MySqlCommand())
             {
                 cmd.Connection = this._cn;
-                // Text starting with "select" runs as is. The result is false only when the first
-                // column of the first row is DBNull, so returning no row at all (null) still gives
-                // true.
+                // Text starting with "select" runs as is. The result is false when the query
+                // returns no row (null) or the first column of the first row is DBNull.
                 if (name.StartsWith("select", StringComparison.CurrentCultureIgnoreCase))
                 {
                     cmd.CommandText = name;
                 }
                 else
                 {
-                    cmd.CommandText = "select * from tab where tname=:name";
-                    cmd.Parameters.AddWithValue(":name", name);
+                    cmd.CommandText = "select table_name from information_schema.tables where table_schema=database() and table_name=@name";
+                    cmd.Parameters.AddWithValue("@name", name);
                 }
 
                 object rt = cmd.ExecuteScalar();
                 this.CloseDb();
-                if (Convert.IsDBNull(rt))
+                if (rt == null || Convert.IsDBNull(rt))
                 {
                     return false;
                 }
@@ -788,7 +1046,7 @@ namespace altaTec.Data.MySql
         {
             // Each row's first column becomes one entry. A query with no rows returns an empty
             // array.
-            DataTable dtb = this.ExecuteTable("select name from tab order by name");
+            DataTable dtb = this.ExecuteTable("select table_name from information_schema.tables where table_schema=database() and table_type='BASE TABLE' order by table_name");
             string[] tables = new string[dtb.Rows.Count];
             for (int i = 0; i < dtb.Rows.Count; i++)
             {
@@ -797,19 +1055,101 @@ namespace altaTec.Data.MySql
             return tables;
         }
 
+        /// <summary>
+        /// 使用参数化命令插入一行，值依次绑定为 @p0、@p1 等
+        /// </summary>
+        /// <param name="tableName"></param>
+        /// <param name="columns"></param>
+        /// <param name="values"></param>
+        /// <returns>插入的记录数</returns>
         public override int Insert(string tableName, string[] columns, object[] values)
         {
-            throw new NotImplementedException();
+            try
+            {
+                this.OpenDb();
+                using (MySqlCommand cmd = new MySqlCommand())
+                {
+                    if (this.IsTrans)
+                    {
+                        cmd.Transaction = this._trans;
+                    }
+                    StringBuilder fields = new StringBuilder();
+                    StringBuilder pars = new StringBuilder();
+                    for (int i = 0; i < columns.Length; i++)
+                    {
+                        fields.Append(columns[i]).Append(",");
+                        pars.AppendFormat("@p{0},", i);
+                    }
+                    cmd.CommandText = string.Format("insert into {0}({1}) values({2})", tableName,
+                        fields.ToString().TrimEnd(','), pars.ToString().TrimEnd(','));
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        cmd.Parameters.AddWithValue(string.Format("@p{0}", i), values[i]);
+                    }
+                    cmd.Connection = this._cn;
+                    return cmd.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                this.CloseDb();
+            }
         }
 
+        /// <summary>
+        /// 使用参数化命令，按条件更新指定字段的值
+        /// </summary>
+        /// <param name="tableName"></param>
+        /// <param name="columns"></param>
+        /// <param name="values"></param>
+        /// <param name="where"></param>
+        /// <returns>受影响的记录数</returns>
         public override int Update(string tableName, string[] columns, object[] values, string where)
         {
-            throw new NotImplementedException();
+            try
+            {
+                this.OpenDb();
+                using (MySqlCommand cmd = this.GetUpdateCommand(tableName, columns, values, where))
+                {
+                    return cmd.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                this.CloseDb();
+            }
         }
 
+        /// <summary>
+        /// 使用参数化命令，按关键字值逐条更新指定字段的值
+        /// </summary>
+        /// <param name="tableName"></param>
+        /// <param name="columns"></param>
+        /// <param name="values"></param>
+        /// <param name="primaryKey"></param>
+        /// <param name="keyValue"></param>
+        /// <returns>受影响的记录数</returns>
         public override int Update(string tableName, string[] columns, object[] values, string primaryKey, params object[] keyValue)
         {
-            throw new NotImplementedException();
+            try
+            {
+                this.OpenDb();
+                int ret = 0;
+                using (MySqlCommand cmd = this.GetUpdateCommand(tableName, columns, values, primaryKey + "=@keyvalue"))
+                {
+                    MySqlParameter key = cmd.Parameters.AddWithValue("@keyvalue", DBNull.Value);
+                    foreach (object o in keyValue)
+                    {
+                        key.Value = o;
+                        ret += cmd.ExecuteNonQuery();
+                    }
+                }
+                return ret;
+            }
+            finally
+            {
+                this.CloseDb();
+            }
         }
 
         /// <summary>
@@ -832,9 +1172,8 @@ namespace altaTec.Data.MySql
                 //设置参数
                 for (int i = 0; i < values.Length; i++)
                 {
-                    // Parameters are named :p0, :p1 and so on, unlike the @p names used by
-                    // ExecuteScalar.
-                    cmd.Parameters.AddWithValue(string.Format(":p{0}", i), values[i]);
+                    // Parameters are named @p0, @p1 and so on, as in ExecuteScalar.
+                    cmd.Parameters.AddWithValue(string.Format("@p{0}", i), values[i]);
                 }
                 return cmd.ExecuteNonQuery();
             }
@@ -846,7 +1185,8 @@ namespace altaTec.Data.MySql
         /// <returns></returns>
         public override string[] GetDataSources()
         {
-            throw new System.NotImplementedException();
+            // MySql.Data offers no data source enumerator.
+            return new string[0];
         }
 
         /// <summary>
@@ -923,12 +1263,12 @@ namespace altaTec.Data.MySql
             for (int i = 0; i < table.Columns.Count; i++)
             {
                 // Auto-increment columns are left out so the database assigns them. Placeholders
-                // keep the column's ordinal, so the names can skip numbers, such as :value1 and
-                // :value2 when column 0 is an identity.
+                // keep the column's ordinal, so the names can skip numbers, such as @value1 and
+                // @value2 when column 0 is an identity.
                 if (!table.Columns[i].AutoIncrement)
                 {
                     fields.Append(table.Columns[i].ColumnName + ",");
-                    values.Append(string.Format(":value{0},", i));
+                    values.Append(string.Format("@value{0},", i));
                 }
             }
 
@@ -968,12 +1308,12 @@ namespace altaTec.Data.MySql
                 {
                     // Placeholders use the column ordinal. UpdateDataRow must skip exactly the
                     // same columns so the names match.
-                    fields.Append(string.Format("{0}=:c{1},", valueName, i));
+                    fields.Append(string.Format("{0}=@c{1},", valueName, i));
                 }
             }
 
             string setPart = fields.ToString().TrimEnd(new char[] { ',' });
-            string wherePart = string.Format("{0}= :keyvalue", primaryKey);
+            string wherePart = string.Format("{0}= @keyvalue", primaryKey);
 
             strFormat = string.Format(strFormat, tableName, setPart, wherePart);
             result.CommandText = strFormat;
@@ -986,7 +1326,7 @@ namespace altaTec.Data.MySql
         }
 
         /// <summary>
-        /// Not called by any member of this class.
+        /// 获取删除语句
         /// </summary>
         private MySqlCommand GetDeleteCommand(string tableName, string primaryKey)
         {
@@ -1020,7 +1360,7 @@ namespace altaTec.Data.MySql
                     continue;
                 }
                 else
-                    insertCommand.Parameters.AddWithValue(":value" + i.ToString(),
+                    insertCommand.Parameters.AddWithValue("@value" + i.ToString(),
                         System.Convert.IsDBNull(row[i]) ? DBNull.Value : row[i]);
             }
 
@@ -1048,16 +1388,57 @@ namespace altaTec.Data.MySql
                     colName = row.Table.Columns[i].ColumnName;
                     if (!colName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase))
                     {
-                        updateCommand.Parameters.AddWithValue(":c" + i.ToString(),
+                        updateCommand.Parameters.AddWithValue("@c" + i.ToString(),
                             System.Convert.IsDBNull(row[i]) ? DBNull.Value : row[i]);
                     }
                 }
             }
-            // The key value is bound last and matches the ":keyvalue" in the where clause built by
+            // The key value is bound last and matches the "@keyvalue" in the where clause built by
             // GetUpdateCommand.
-            updateCommand.Parameters.AddWithValue(":keyvalue", row[primaryKey]);
+            updateCommand.Parameters.AddWithValue("@keyvalue", row[primaryKey]);
             updateCommand.ExecuteNonQuery();
 
+        }
+
+        /// <summary>
+        /// 删除数据行；已删除或已修改的行按原始关键字值删除
+        /// </summary>
+        private void DeleteDataRow(DataRow row, MySqlCommand deleteCommand, string primaryKey)
+        {
+            deleteCommand.Parameters.Clear();
+            switch (row.RowState)
+            {
+                case DataRowState.Detached:
+                case DataRowState.Added:
+                    deleteCommand.Parameters.AddWithValue("@keyvalue", row[primaryKey]);
+                    break;
+                default:
+                    deleteCommand.Parameters.AddWithValue("@keyvalue", row[primaryKey, DataRowVersion.Original]);
+                    break;
+            }
+            deleteCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// 获取按条件更新指定字段的语句，值依次绑定为 @p0、@p1 等
+        /// </summary>
+        private MySqlCommand GetUpdateCommand(string tableName, string[] columns, object[] values, string where)
+        {
+            MySqlCommand result = new MySqlCommand();
+            StringBuilder fields = new StringBuilder();
+            for (int i = 0; i < columns.Length; i++)
+            {
+                fields.AppendFormat("{0}=@p{1},", columns[i], i);
+                result.Parameters.AddWithValue(string.Format("@p{0}", i), values[i]);
+            }
+            result.CommandText = string.Format("update {0} set {1} where {2}", tableName,
+                fields.ToString().TrimEnd(','), where);
+            result.Connection = this._cn;
+            if (this.IsTrans)
+            {
+                result.Transaction = this._trans;
+            }
+            return result;
         }
 
         /// <summary>
@@ -1066,7 +1447,7 @@ namespace altaTec.Data.MySql
         /// <returns></returns>
         public override DataTable GetDbObjects()
         {
-            return this.ExecuteTable(c_oracle_tables_views);
+            return this.GetDbObjects(true, true, false);
         }
 
         /// <summary>
@@ -1078,7 +1459,25 @@ namespace altaTec.Data.MySql
         /// <returns></returns>
         public override DataTable GetDbObjects(bool tables = true, bool views = true, bool procs = false)
         {
-            throw new NotImplementedException();
+            // Tables, views and procedures of the current database, as (name, type) with the
+            // types TABLE, VIEW and PROC.
+            StringBuilder types = new StringBuilder("''");
+            if (tables)
+            {
+                types.Append(",'TABLE'");
+            }
+            if (views)
+            {
+                types.Append(",'VIEW'");
+            }
+            if (procs)
+            {
+                types.Append(",'PROC'");
+            }
+            string sql = "select name, type from (select table_name as name, if(table_type='VIEW','VIEW','TABLE') as type from information_schema.tables where table_schema=database()"
+                + " union all select routine_name, 'PROC' from information_schema.routines where routine_schema=database() and routine_type='PROCEDURE') o"
+                + " where type in(" + types + ") order by type, name";
+            return this.ExecuteTable(sql);
         }
 
         /// <summary>
@@ -1089,7 +1488,7 @@ namespace altaTec.Data.MySql
         {
             // Returns the server's clock rather than the client's. Convert.ToDateTime throws if
             // the result cannot be converted.
-            object rt = this.ExecuteScalar("select sysdate from dual");
+            object rt = this.ExecuteScalar("select sysdate() from dual");
 
             return Convert.ToDateTime(rt);
         }
