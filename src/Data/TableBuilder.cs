@@ -259,7 +259,10 @@ namespace altaTec.Data
                 {
                     s.Append("getdate()");
                 }
-               
+                else
+                {
+                    s.Append(col.DefaultValue);
+                }
 
                 s.Append(")");
             }
