@@ -18,18 +18,43 @@ namespace altaTec.Data.Tests
         private static readonly string Main = "50B54692DD52F784B13B649E34713EFBB378D0F1A58AD0B9A0FB1D64467FFFEE244780B8CB735BBA1452940EEE1254C87EEFAED81620323D";
         private static readonly string Report = "0623D3B42461CD5B6F4EE93C9DBC9243C86DFA942F2ACDE1F4191E6C9F8E455ABF4A52AFDD8FEE60";
 
+        /// <summary>
+        /// Reads the settings in an AppDomain of its own: once a System.Web HttpResponse is made
+        /// (SecurityTests), Mono's configuration system answers as for a web application and the
+        /// test assembly's App.config is no longer read in that AppDomain.
+        /// </summary>
+        public class Settings : MarshalByRefObject
+        {
+            public string DefaultDb() { return WebConfigManager.DefaultDb; }
+            public string DefaultConfigString() { return WebConfigManager.GetDefaultConfigString(); }
+            public string DefaultDbConnectionString() { return WebConfigManager.GetDefaultDbConnectionString(); }
+            public string ConfigString(int index) { return WebConfigManager.GetConfigString(index); }
+            public string ConfigString(object index) { return WebConfigManager.GetConfigString(index); }
+            public string[] ConfigStrings() { return WebConfigManager.GetConfigStrings(); }
+            public string AppSetting(string key) { return WebConfigManager.GetAppSetting(key); }
+        }
+
+        private static readonly Lazy<Settings> App = new Lazy<Settings>(() =>
+        {
+            AppDomainSetup setup = new AppDomainSetup();
+            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+            setup.ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            AppDomain domain = AppDomain.CreateDomain("settings", null, setup);
+            return (Settings)domain.CreateInstanceAndUnwrap(typeof(Settings).Assembly.FullName, typeof(Settings).FullName);
+        });
+
         [Fact]
         public void DefaultDbIsTheFirstDataSource()
         {
-            Assert.Equal(Main, WebConfigManager.DefaultDb);
-            Assert.Equal(Main, WebConfigManager.GetDefaultConfigString());
+            Assert.Equal(Main, App.Value.DefaultDb());
+            Assert.Equal(Main, App.Value.DefaultConfigString());
         }
 
         [Fact]
         public void DefaultConnectionStringOfAnUntaggedItemHasItsPasswordChanged()
         {
             DbConnectionStringBuilder cs = new DbConnectionStringBuilder();
-            cs.ConnectionString = WebConfigManager.GetDefaultDbConnectionString();
+            cs.ConnectionString = App.Value.DefaultDbConnectionString();
             Assert.Equal("127.0.0.1", cs["server"]);
             Assert.Equal("altatec_test", cs["database"]);
             Assert.Equal("altatec", cs["user id"]);
@@ -39,28 +64,28 @@ namespace altaTec.Data.Tests
         [Fact]
         public void ConfigStringByIndex()
         {
-            Assert.Equal(Report, WebConfigManager.GetConfigString(1));
-            Assert.Null(WebConfigManager.GetConfigString(5));
+            Assert.Equal(Report, App.Value.ConfigString(1));
+            Assert.Null(App.Value.ConfigString(5));
         }
 
         [Fact]
         public void ConfigStringByObjectFallsBackToTheDefault()
         {
-            Assert.Equal(Report, WebConfigManager.GetConfigString((object)"1"));
-            Assert.Equal(Main, WebConfigManager.GetConfigString((object)"first"));
+            Assert.Equal(Report, App.Value.ConfigString((object)"1"));
+            Assert.Equal(Main, App.Value.ConfigString((object)"first"));
         }
 
         [Fact]
         public void ConfigStringsListOnlyEmisdbKeys()
         {
-            Assert.Equal(new[] { "0:" + Main, "1:" + Report }, WebConfigManager.GetConfigStrings());
+            Assert.Equal(new[] { "0:" + Main, "1:" + Report }, App.Value.ConfigStrings());
         }
 
         [Fact]
         public void AppSetting()
         {
-            Assert.Equal("altaTec", WebConfigManager.GetAppSetting("title"));
-            Assert.Null(WebConfigManager.GetAppSetting("none"));
+            Assert.Equal("altaTec", App.Value.AppSetting("title"));
+            Assert.Null(App.Value.AppSetting("none"));
         }
 
         private static DialogResult Click(WebConfigEditorForm form, string button, out WebConfigItem shown)
