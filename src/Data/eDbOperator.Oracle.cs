@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.OracleClient;
 using System.Data.Common;
@@ -267,7 +268,7 @@ namespace altaTec.Data {
                 if (IsTrans) {
                     adapter.SelectCommand.Transaction = _trans;
                 }
-                System.Collections.Generic.IList<string> paramNames = new System.Collections.Generic.List<string>();
+                IList<string> paramNames = new List<string>();
                 if (args.Length != 0) {
                     DataTable dTemp = new DataTable();
                     adapter.SelectCommand.Parameters.AddWithValue(":procName", procedureName);

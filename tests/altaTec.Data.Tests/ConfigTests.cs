@@ -11,7 +11,7 @@ namespace altaTec.Data.Tests
 {
     /// <summary>
     /// Config strings from the test assembly's App.config, and the data-source dialog (needs a
-    /// display: .ci/run runs the tests under xvfb-run).
+    /// display: .ci/run starts Xvfb for the tests).
     /// </summary>
     public class ConfigTests
     {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text;
@@ -782,7 +783,7 @@ namespace altaTec.Data.MySql
                 {
                     adapter.SelectCommand.Transaction = this._trans;
                 }
-                System.Collections.Generic.IList<string> paramNames = new System.Collections.Generic.List<string>();
+                IList<string> paramNames = new List<string>();
                 if (args.Length != 0)
                 {
                     DataTable dTemp = new DataTable();
