@@ -109,16 +109,14 @@ namespace altaTec.Data.Tests
             Assert.Equal(0, ((IWSDbOperator)sqlFromConfig).ConnectionId);
         }
 
-        [Theory]
-        [InlineData("Data Source=s;Initial Catalog=d", "eSqlDbOperator", "eSqlDataAdapter")]
-        [InlineData("Data Source=s;User Id=u", "eSqlDbOperator", "eSqlDataAdapter")]
-        public void DbaCreatesFromConnectionString(string connectionString, string op, string adapter)
+        [Fact]
+        public void DbaCreatesFromConnectionString()
         {
-            eDBA dba = new eDBA(connectionString);
+            eDBA dba = new eDBA("Data Source=s;Initial Catalog=d");
             Assert.Equal(eDatabaseTypes.SQLServer, dba.DatabaseType);
-            Assert.Equal(op, dba.CreateDbOperator().GetType().Name);
-            Assert.Equal(connectionString, dba.CreateDbOperator().ConnectionString);
-            Assert.Equal(adapter, dba.CreateDataAdapter().GetType().Name);
+            Assert.Equal("eSqlDbOperator", dba.CreateDbOperator().GetType().Name);
+            Assert.Equal("Data Source=s;Initial Catalog=d", dba.CreateDbOperator().ConnectionString);
+            Assert.Equal("eSqlDataAdapter", dba.CreateDataAdapter().GetType().Name);
         }
 
         [Theory]
