@@ -101,7 +101,7 @@ namespace altaTec.Data
             {
                 eDbManager dbMan = new eDbManager(_connectionString, _provider);
                 eDataAdapter da = dbMan.CreateDataAdapter();
-                da.SelectCommandText = "select top 0 * from " + tableName;
+                da.SelectCommandText = "select * from " + tableName + " where 1=2";
                 da.Fill(dt);
             }
 

@@ -900,10 +900,10 @@ namespace altaTec.Data
         /// <param name="primaryKey">关键字段（为了可以更新，不插入第一列）</param>
         public override void Save(DataTable dTable,string tableName,string primaryKey)
         {
+            OpenDb();
             SqlTransaction trans = GetTransaction();
             try
             {
-                OpenDb();
                 SqlCommand insert = GetInsertCommand(dTable, tableName);
                 SqlCommand update = GetUpdateCommand(dTable, tableName, primaryKey);
                 SqlCommand delete = GetDeleteCommand(tableName, primaryKey);
@@ -968,11 +968,10 @@ namespace altaTec.Data
                 }
             }
 
+            OpenDb();
             SqlTransaction trans = GetTransaction();
             try
             {
-                OpenDb();
-
                 // All tables share one transaction, so in Auto mode a failure in any table rolls
                 // back the whole data set. Tables are written in collection order, so parent
                 // tables must come before child tables.
@@ -1301,11 +1300,11 @@ namespace altaTec.Data
                 }
                 else
                 {
-                    cmd.CommandText = "select * from tab where tname=@name";
+                    cmd.CommandText = "select * from sysobjects where name=@name";
                     cmd.Parameters.AddWithValue("@name", name);
                 }
                 var count = cmd.ExecuteScalar();
-                if (Convert.IsDBNull(count))
+                if (count == null || Convert.IsDBNull(count))
                 {
                     return false;
                 }

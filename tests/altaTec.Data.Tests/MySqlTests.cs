@@ -346,6 +346,10 @@ namespace altaTec.Data.Tests
                 + "</table></packet>";
             new eDbWriter(Manager().ConnectionString, "mysql", "mysql").Save(xml);
             Assert.Equal("1:A:11,3:C:,4:d:40", Read(op, "t_packet"));
+            // Without <columns>, the table's columns are read from the database.
+            new eDbWriter(Manager().ConnectionString, "mysql", "mysql").Save("<packet><table name='t_packet' key='id'><columns/>"
+                + "<row state='add'><id>5</id><name>e</name><qty>50</qty></row></table></packet>");
+            Assert.Equal("1:A:11,3:C:,4:d:40,5:e:50", Read(op, "t_packet"));
         }
     }
 }

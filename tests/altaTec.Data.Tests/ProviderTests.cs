@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using altaTec.Data;
 using altaTec.WS;
 using Xunit;
@@ -156,6 +157,22 @@ namespace altaTec.Data.Tests
             eDbOperator op = new eDbManager("Data Source=s", "mssql").CreateDbOperator();
             Assert.Null(op.Download("f"));
             Assert.Null(op.Upload(new byte[0], "f"));
+        }
+
+        [Fact]
+        public void SqlSaveOpensTheConnectionAsWriteDoes()
+        {
+            // Nothing listens on loopback port 1: each write must fail in the connect itself.
+            eDbOperator op = new eDbManager("Data Source=127.0.0.1,1;Initial Catalog=d;User ID=u;Password=p;Connect Timeout=2", "mssql").CreateDbOperator();
+            DataTable table = new DataTable("t");
+            table.Columns.Add("id", typeof(int));
+            table.PrimaryKey = new[] { table.Columns[0] };
+            table.Rows.Add(1);
+            DataSet ds = new DataSet();
+            ds.Tables.Add(table);
+            Assert.Throws<SqlException>(() => op.Write(table));
+            Assert.Throws<SqlException>(() => op.Save(table));
+            Assert.Throws<SqlException>(() => op.Save(ds));
         }
 
         [Theory]
