@@ -100,6 +100,7 @@ namespace altaTec.Data
                     strAlter = "sp_rename '"+oldTable.TableName+"','"+table.TableName+"'";
                     break;
                 case DatabaseTypeEnum.Oracle:
+                    strAlter = "alter table " + oldTable.TableName + " rename to " + table.TableName;
                     break;
 
             }
@@ -257,7 +258,7 @@ namespace altaTec.Data
 
                 if(col.DefaultValue.ToLower()=="sysdate")
                 {
-                    s.Append("getdate()");
+                    s.Append(dbType == DatabaseTypeEnum.Oracle ? "sysdate" : "getdate()");
                 }
                 else
                 {

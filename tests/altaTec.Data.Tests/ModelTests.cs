@@ -39,11 +39,13 @@ namespace altaTec.Data.Tests
         [Fact]
         public void CreateTableSqlForOracle()
         {
-            TableBuilder builder = new TableBuilder(ItemTable());
+            DatabaseTable table = ItemTable();
+            TableBuilder builder = new TableBuilder(table);
             builder.DbType = DatabaseTypeEnum.Oracle;
-            Assert.Equal("Create table item(id number null ,name varchar2(20) null ,qty numeric(19,0) null default(0) ,created date not null default(getdate()) )",
+            Assert.Equal("Create table item(id number null ,name varchar2(20) null ,qty numeric(19,0) null default(0) ,created date not null default(sysdate) )",
                 builder.GetCreateTableSQL());
-            Assert.Equal("", builder.GetRenameTableSQL());
+            table.TableName = "goods";
+            Assert.Equal("alter table item rename to goods", builder.GetRenameTableSQL());
         }
 
         [Fact]
