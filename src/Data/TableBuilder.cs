@@ -243,15 +243,6 @@ namespace altaTec.Data
                 default:
                     break;
             }
-            if (col.IsNull)
-            {
-                s.Append(" null");
-            }
-            else
-            {
-                s.Append(" not null");
-            }
-
             if(col.DefaultValue.Length>0)
             {
                 s.Append(" default(");
@@ -266,6 +257,15 @@ namespace altaTec.Data
                 }
 
                 s.Append(")");
+            }
+
+            if (col.IsNull)
+            {
+                s.Append(" null");
+            }
+            else
+            {
+                s.Append(" not null");
             }
 
             return s.ToString();

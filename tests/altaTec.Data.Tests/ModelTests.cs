@@ -32,7 +32,7 @@ namespace altaTec.Data.Tests
         [Fact]
         public void CreateTableSqlForSqlServerWritesDefaultValues()
         {
-            Assert.Equal("Create table item(id int null ,name varchar(20) null ,qty numeric(19,0) null default(0) ,created datetime not null default(getdate()) )",
+            Assert.Equal("Create table item(id int null ,name varchar(20) null ,qty numeric(19,0) default(0) null ,created datetime default(getdate()) not null )",
                 new TableBuilder(ItemTable()).GetCreateTableSQL());
         }
 
@@ -42,7 +42,7 @@ namespace altaTec.Data.Tests
             DatabaseTable table = ItemTable();
             TableBuilder builder = new TableBuilder(table);
             builder.DbType = DatabaseTypeEnum.Oracle;
-            Assert.Equal("Create table item(id number null ,name varchar2(20) null ,qty numeric(19,0) null default(0) ,created date not null default(sysdate) )",
+            Assert.Equal("Create table item(id number null ,name varchar2(20) null ,qty numeric(19,0) default(0) null ,created date default(sysdate) not null )",
                 builder.GetCreateTableSQL());
             table.TableName = "goods";
             Assert.Equal("alter table item rename to goods", builder.GetRenameTableSQL());
