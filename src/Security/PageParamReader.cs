@@ -84,7 +84,7 @@ namespace altaTec.Security
         {
             foreach (string s in _keyWords)
             {
-                if (str.IndexOf(s) >= 0)
+                if (str.IndexOf(s, StringComparison.OrdinalIgnoreCase) >= 0)
                     return true;
             }
             return false;
@@ -148,7 +148,7 @@ namespace altaTec.Security
             {
                 foreach (string s in _keyWords)
                 {
-                    if (param.IndexOf(s) >= 0)
+                    if (param.IndexOf(s, StringComparison.OrdinalIgnoreCase) >= 0)
                         throw new Exception("参数[" + paramName + "]值异常:" + param);
                 }
             }
@@ -158,7 +158,7 @@ namespace altaTec.Security
         public string GetParamterAsString(string paramName, int maxLength)
         {
             string param = GetParamterAsString(paramName);
-            if (param.Length > maxLength)
+            if (param != null && param.Length > maxLength)
                 return param.Substring(0, maxLength);
             return param;
         }

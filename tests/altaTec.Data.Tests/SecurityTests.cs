@@ -83,6 +83,10 @@ namespace altaTec.Security.Tests
             StringWriter output = new StringWriter();
             Reader("x=1&id=1 or 1=1", output).Check();
             Assert.Equal("ERR404:发现隐患！", output.ToString());
+
+            StringWriter upper = new StringWriter();
+            Reader("x=1&id=1 OR 1=1", upper).Check();
+            Assert.Equal("ERR404:发现隐患！", upper.ToString());
         }
 
         [Fact]
@@ -121,12 +125,14 @@ namespace altaTec.Security.Tests
         [Fact]
         public void StringParameterRejectsKeyWordsAndIsCut()
         {
-            PageParamReader reader = Reader("name=bolt&q=1 union select", new StringWriter());
+            PageParamReader reader = Reader("name=bolt&q=1 union select&u=1 UNION Select", new StringWriter());
             Assert.Equal("bo", reader.GetParamterAsString("name", 2));
             Assert.Equal("bolt", reader.GetParamterAsString("name", 10));
             Assert.Equal("bolt", reader.GetParamter("name", TypeCode.String));
             Assert.Null(reader.GetParamterAsString("missing"));
+            Assert.Null(reader.GetParamterAsString("missing", 2));
             Assert.Equal("参数[q]值异常:1 union select", Assert.Throws<Exception>(() => reader.GetParamterAsString("q")).Message);
+            Assert.Equal("参数[u]值异常:1 UNION Select", Assert.Throws<Exception>(() => reader.GetParamterAsString("u")).Message);
         }
 
         [Fact]
