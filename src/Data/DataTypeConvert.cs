@@ -101,7 +101,7 @@ namespace altaTec.Data
                     else
                         throw new Exception("err");
                 case TypeCode.String: 
-                    if (maxLength < 10000)
+                    if (maxLength <= 4000)
 			            return OracleType.VarChar;
 		            else
             			return OracleType.NClob;

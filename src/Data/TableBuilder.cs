@@ -113,7 +113,7 @@ namespace altaTec.Data
 
             if (table.TableName != oldTable.TableName)
             {
-                list.Add("sp_rename '" + oldTable.TableName + "','" + table.TableName + "'");
+                list.Add(GetRenameTableSQL());
             }
             string strAlter;
             for (int i = 0; i < table.Columns.Count; i++)
@@ -128,9 +128,11 @@ namespace altaTec.Data
                         DatabaseColumn oldCol = (DatabaseColumn)oldTable.Columns[i];
                         if (col.Name != oldCol.Name) // 列被重命名
                         {
-                            list.Add("sp_rename '" + table.TableName + "." + oldCol.Name + "','" + col.Name + "','COLUMN'");
+                            list.Add(dbType == DatabaseTypeEnum.Oracle
+                                ? "alter table " + table.TableName + " rename column " + oldCol.Name + " to " + col.Name
+                                : "sp_rename '" + table.TableName + "." + oldCol.Name + "','" + col.Name + "','COLUMN'");
                         }
-                        strAlter = "alter table " + table.TableName + " alter column " + GetColumn(col);
+                        strAlter = "alter table " + table.TableName + (dbType == DatabaseTypeEnum.Oracle ? " modify " : " alter column ") + GetColumn(col);
                         list.Add(strAlter);
                         break;
                     case EditStateEnum.Deleted:

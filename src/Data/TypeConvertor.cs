@@ -32,7 +32,8 @@ namespace altaTec.Data
             _DbTypeList.Add(new DbTypeMapEntry(typeof(byte[]), DbType.Binary));
             _DbTypeList.Add(new DbTypeMapEntry(typeof(Guid), DbType.Guid));
             _DbTypeList.Add(new DbTypeMapEntry(typeof(DateTime), DbType.DateTime));
-            _DbTypeList.Add(new DbTypeMapEntry(typeof(byte), DbType.Single));
+            _DbTypeList.Add(new DbTypeMapEntry(typeof(byte), DbType.Byte));
+            _DbTypeList.Add(new DbTypeMapEntry(typeof(float), DbType.Single));
             _DbTypeList.Add(new DbTypeMapEntry(typeof(double), DbType.Double));
             _DbTypeList.Add(new DbTypeMapEntry(typeof(decimal), DbType.Decimal));
             _DbTypeList.Add(new DbTypeMapEntry(typeof(short), DbType.Int16));

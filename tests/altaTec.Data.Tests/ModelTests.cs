@@ -74,6 +74,16 @@ namespace altaTec.Data.Tests
                 "alter table goods drop column qty",
                 "alter table goods add note text null",
             }, builder.GetAlterTableSQL());
+            builder.DbType = DatabaseTypeEnum.Oracle;
+            Assert.Equal(new[]
+            {
+                "alter table item rename to goods",
+                "alter table goods modify id number null",
+                "alter table goods rename column name to title",
+                "alter table goods modify title varchar2(20) null",
+                "alter table goods drop column qty",
+                "alter table goods add note text null",
+            }, builder.GetAlterTableSQL());
         }
 
         [Fact]
@@ -151,6 +161,9 @@ namespace altaTec.Data.Tests
             Assert.Equal(typeof(string), TypeConvertor.ToNetType(DbType.AnsiStringFixedLength));
             Assert.Equal(DbType.Decimal, TypeConvertor.ToDbType(typeof(decimal)));
             Assert.Equal(DbType.String, TypeConvertor.ToDbType(typeof(string)));
+            Assert.Equal(DbType.Byte, TypeConvertor.ToDbType(typeof(byte)));
+            Assert.Equal(typeof(byte), TypeConvertor.ToNetType(DbType.Byte));
+            Assert.Equal(typeof(float), TypeConvertor.ToNetType(DbType.Single));
             Assert.Equal("Referenced an unsupported DbType", Assert.Throws<Exception>(() => TypeConvertor.ToNetType(DbType.Time)).Message);
             Assert.Equal("Referenced an unsupported Type", Assert.Throws<Exception>(() => TypeConvertor.ToDbType(typeof(TimeSpan))).Message);
         }
@@ -166,6 +179,8 @@ namespace altaTec.Data.Tests
             Assert.Equal(SqlDbType.Float, DataTypeConvert.GetSqlDbType(typeof(double), 0));
             Assert.Equal(OracleType.Blob, DataTypeConvert.GetOracleDbType(new DataColumn("b", typeof(byte[]))));
             Assert.Equal(OracleType.NClob, DataTypeConvert.GetOracleDbType(typeof(string), 10000));
+            Assert.Equal(OracleType.NClob, DataTypeConvert.GetOracleDbType(typeof(string), 4001));
+            Assert.Equal(OracleType.VarChar, DataTypeConvert.GetOracleDbType(typeof(string), 4000));
             Assert.Equal(OracleType.Number, DataTypeConvert.GetOracleDbType(typeof(decimal), 0));
             Assert.Equal(TypeCode.Int32, DataTypeConvert.GetTypeCode(typeof(int)));
             Assert.Equal("err", Assert.Throws<Exception>(() => DataTypeConvert.GetOleDbType(typeof(Guid), 0)).Message);
