@@ -130,6 +130,10 @@ namespace altaTec.Data
                 {
                     for (int i = 0; i < m_startRow; i++) dtbl.Rows.RemoveAt(0);
                 }
+                else
+                {
+                    dtbl.Rows.Clear();
+                }
                 while (dtbl.Rows.Count > m_pageSize)
                 {
                     dtbl.Rows.RemoveAt(dtbl.Rows.Count - 1);
@@ -159,7 +163,7 @@ namespace altaTec.Data
                 conn.Open();
                 OleDbCommand cmd = new OleDbCommand();
                 cmd.Connection = conn;
-                cmd.CommandText = "select count(*) from " + m_tableName + (m_where.Length == 0 ? "" : " where " + m_where);
+                cmd.CommandText = "select count(*) from " + m_tableName + (m_where.Length == 0 ? "" : (m_where.Trim().ToLower().StartsWith("where") ? " " : " where ") + m_where);
                 OleDbDataReader dr = cmd.ExecuteReader();
                 if (dr.Read()) m_recordCount = Convert.ToInt32(dr[0]);
                 dr.Close();
@@ -285,6 +289,7 @@ namespace altaTec.Data
             catch (Exception e)
             {
                 m_errDesc = e.Message;
+                conn.Close();
                 return null;
             }
         }
@@ -304,6 +309,7 @@ namespace altaTec.Data
             catch (Exception e)
             {
                 m_errDesc = e.Message;
+                conn.Close();
                 return null;
             }
         }

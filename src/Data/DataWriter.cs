@@ -112,18 +112,23 @@ namespace altaTec.Data
 			try
 			{
 				cn.Open();
+				// 删除与插入在同一事务中：出错时关闭连接即回滚，原有记录不丢失
+				OleDbTransaction transaction = cn.BeginTransaction();
 				OleDbCommand command = new OleDbCommand();
 				command.CommandText = "delete from " + tableName;
 				command.Connection = cn;
+				command.Transaction = transaction;
 				command.ExecuteNonQuery();
 
 				SetAutoIncrementColumns(dTable, tableName);
 				OleDbCommand insertCommand = GetInsertCommand(dTable, tableName);
+				insertCommand.Transaction = transaction;
 
 				foreach (DataRow row in dTable.Rows) 
 				{
 					InsertRow(row, insertCommand);
 				}
+				transaction.Commit();
 				return true;
 			}
 			catch(Exception ex)
@@ -167,8 +172,11 @@ namespace altaTec.Data
 					row = dTable.Rows[i];
 					//delete the record with the same primary key
 					DeleteRow(row, deleteCommand, primaryKey);
-					//insert the record
-					InsertRow(row, insertCommand);
+					//insert the record, unless the row is deleted
+					if(row.RowState != DataRowState.Deleted)
+					{
+						InsertRow(row, insertCommand);
+					}
 				}
 				return true;
 			}
@@ -195,23 +203,27 @@ namespace altaTec.Data
 				adapter.InsertCommand = GetInsertCommand(dTable, tableName);
 				adapter.UpdateCommand = GetUpdateCommand(dTable, tableName, primaryKey);
 				string columnName;
+				string[] keys = primaryKey.Split(',', ';');
 				for(int i=0;i<dTable.Columns.Count;i++)
 				{
 					columnName = dTable.Columns[i].ColumnName;
 					adapter.InsertCommand.Parameters.Add("p" + i.ToString(),
 						GetOleDbType(dTable.Columns[i].DataType), 0, columnName);
-					if(columnName.ToLower() != primaryKey.ToLower())
+					if(!Array.Exists(keys, key => key.Equals(columnName, StringComparison.OrdinalIgnoreCase)))
 					{
 						adapter.UpdateCommand.Parameters.Add("p" + i.ToString(),
 							GetOleDbType(dTable.Columns[i].DataType), 0, columnName);
 					}
 				}
-				adapter.UpdateCommand.Parameters.Add("p01",
-					GetOleDbType(dTable.Columns[primaryKey].DataType), 0, primaryKey);
 
-				adapter.DeleteCommand = GetDeleteCommand(tableName, primaryKey);
-				adapter.DeleteCommand.Parameters.Add("p1",
-					GetOleDbType(dTable.Columns[primaryKey].DataType), 0, primaryKey);
+				adapter.DeleteCommand = GetDeleteCommand(tableName, keys);
+				foreach(string key in keys)
+				{
+					adapter.UpdateCommand.Parameters.Add("p01",
+						GetOleDbType(dTable.Columns[key].DataType), 0, key);
+					adapter.DeleteCommand.Parameters.Add("p1",
+						GetOleDbType(dTable.Columns[key].DataType), 0, key);
+				}
 	
 				adapter.Update(dTable);
 				return true;
@@ -244,7 +256,7 @@ namespace altaTec.Data
 					}
 
 					insertCommand.Parameters.AddWithValue("p" + i.ToString(),
-						(Convert.IsDBNull(row[i]))?null:row[i]);
+						(Convert.IsDBNull(row[i]))?DBNull.Value:row[i]);
 
 				}
 				insertCommand.ExecuteNonQuery();
@@ -255,7 +267,10 @@ namespace altaTec.Data
 			}
 			finally
 			{
-				cn.Close();
+				if(insertCommand.Transaction == null)
+				{
+					cn.Close();
+				}
 			}
 		}
 		/// <summary>
@@ -356,8 +371,9 @@ namespace altaTec.Data
 				UpdateRow(row, updateCommand, primaryKey);
 				return true;
 			}
-			catch 
+			catch(Exception ex)
 			{
+				_errDesc = ex.Message;
 				return false;
 			}
 		}
@@ -377,6 +393,7 @@ namespace altaTec.Data
 				}
 
 				updateCommand.Parameters.Clear();
+				string[] keys = primaryKey.Split(',', ';');
 				for(int i=0;i<row.Table.Columns.Count;i++)
 				{
 					if(row.Table.Columns[i].AutoIncrement)
@@ -385,13 +402,16 @@ namespace altaTec.Data
 					}
 
 					string columnName = row.Table.Columns[i].ColumnName;
-					if(!columnName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase))
+					if(!Array.Exists(keys, key => key.Equals(columnName, StringComparison.OrdinalIgnoreCase)))
 					{
 						updateCommand.Parameters.AddWithValue("p"+i.ToString(),
-							(Convert.IsDBNull(row[i]))?null:row[i]);
+							(Convert.IsDBNull(row[i]))?DBNull.Value:row[i]);
 					}
 				}
-				updateCommand.Parameters.AddWithValue("p01", row[primaryKey]);
+				foreach(string key in keys)
+				{
+					updateCommand.Parameters.AddWithValue("p01", row[key]);
+				}
 				updateCommand.ExecuteNonQuery();
 			}
 			catch(Exception e)
@@ -417,8 +437,9 @@ namespace altaTec.Data
 				UpdateRow(row, updateCommand, primaryKey);
 				return true;
 			}
-			catch 
+			catch(Exception ex)
 			{
+				_errDesc = ex.Message;
 				return false;
 			}
 		}
@@ -521,6 +542,10 @@ namespace altaTec.Data
 					{
 						result = Save(dTable, tableName, primaryKey);
 					}
+					if(!result)
+					{
+						break;
+					}
 				}
 				return result;
 			}
@@ -598,7 +623,7 @@ namespace altaTec.Data
 			catch(Exception ex)
 			{
 				_errDesc = ex.Message;
-				return dTable;
+				throw;
 			}
 		}
 		
@@ -672,21 +697,22 @@ namespace altaTec.Data
 			StringBuilder whereBuilder = new StringBuilder();
 			const string UPDATE_SQL_FORMAT = "update {0} set {1} where {2}";
 			string columnName;
+			string[] keys = primaryKey.Split(',', ';');
 			for(int i=0;i<table.Columns.Count;i++)
 			{
 				columnName = table.Columns[i].ColumnName;
-				if(columnName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase))
-				{
-					whereBuilder.Append(primaryKey + "=?,");
-				}
-				else
+				if(!Array.Exists(keys, key => key.Equals(columnName, StringComparison.OrdinalIgnoreCase)))
 				{
 					if(!table.Columns[i].AutoIncrement)
 						setBuilder.Append(columnName + "=?,");
 				}
 			}
+			foreach(string key in keys)
+			{
+				whereBuilder.Append(key + "=? and ");
+			}
 			string setPart = setBuilder.ToString().TrimEnd(',');
-			string wherePart = whereBuilder.ToString().TrimEnd(',');
+			string wherePart = whereBuilder.ToString(0, whereBuilder.Length - 5);
 			string updateSql = string.Format(UPDATE_SQL_FORMAT, tableName, setPart, wherePart);
 			updateCommand.CommandText = updateSql;
 			return updateCommand;

@@ -43,16 +43,21 @@ namespace altaTec.Data
             eDbManager dbMan = new eDbManager(_connectionString, _provider);
             eDbOperator dbOp = dbMan.CreateDbOperator();
             dbOp.OpenConnection();
-
-            for (int i = 0; i < ds.Tables.Count; i++)
+            try
             {
-                if (isCheckTableSchema)
+                for (int i = 0; i < ds.Tables.Count; i++)
                 {
-                    dbOp.CheckTableSchema(ds.Tables[i], ds.Tables[i].TableName);
+                    if (isCheckTableSchema)
+                    {
+                        dbOp.CheckTableSchema(ds.Tables[i], ds.Tables[i].TableName);
+                    }
+                    dbOp.Save(ds.Tables[i]);
                 }
-                dbOp.Save(ds.Tables[i]);
             }
-            dbOp.CloseConnection();            
+            finally
+            {
+                dbOp.CloseConnection();
+            }
         }
 
         public void Save(string xmlString)
