@@ -156,14 +156,12 @@ namespace altaTec.Data
 
         }
 
-        /// <summary>
-        /// altaTecDbService2ForOracle is not listed, so it gives Null.
-        /// </summary>
         public static eDatabaseTypes GetDbType(eDbcnProviders provider)
         {
             switch (provider)
             {
                 case eDbcnProviders.OracleClient:
+                case eDbcnProviders.altaTecDbService2ForOracle:
                 case eDbcnProviders.OleDbForOracle:
                 case eDbcnProviders.OraOleDbForOracle:
                 case eDbcnProviders.altaTecDbServiceForOracle:

@@ -187,7 +187,7 @@ namespace altaTec.Data
 					dataAdapter = new eOracleDataAdapter();
 					break;
 				case eDbcnProviderType.Odbc:
-					break;
+					throw new Exception("err:尚未支持ODBC驱动！");
 				default:
 					dataAdapter = new eOleDbDataAdapter();
 					break;
@@ -242,7 +242,7 @@ namespace altaTec.Data
 					ret = new eOracleDbOperator();
 					break;
 				case eDbcnProviderType.Odbc:
-					break;
+					throw new Exception("err:尚未支持ODBC驱动！");
 				default:
 					// OleDb 按连接字符串的数据库选择操作器：Oracle 之外均为 SQL Server
 					eDbConnectionStringBuilder csb = new eDbConnectionStringBuilder();

@@ -50,7 +50,7 @@ namespace altaTec.Data
             _paramTypes.Clear();
             foreach (object o in args)
             {
-                _paramTypes.Add(TypeConvertor.ToDbType(o.GetType()));
+                _paramTypes.Add(o == null ? DbType.Object : TypeConvertor.ToDbType(o.GetType()));
             }
         }
         public void AddParameter(DbType paramType, object value)

@@ -91,9 +91,11 @@ namespace altaTec.Data
 					switch (_builder["provider"].ToString().ToLower())
 					{
 						case "sqloledb":
+						case "sqloledb.1":
 							ret = eDatabaseTypes.SQLServer;
 							break;
 						case "msdaora":
+						case "msdaora.1":
 						case "oraoledb.oracle":
 							ret = eDatabaseTypes.Oracle;
 							break;
@@ -107,7 +109,8 @@ namespace altaTec.Data
 				}
 				else
 				{
-					ret = eDatabaseTypes.SQLServer;
+					// SetMySql 写入的 commandlogging 标明MySQL连接
+					ret = _builder.ContainsKey("commandlogging") ? eDatabaseTypes.MySQL : eDatabaseTypes.SQLServer;
 				}
 				return ret;
 			}
@@ -126,7 +129,7 @@ namespace altaTec.Data
 				}
 				else
 				{
-					ret = eDbcnProviderType.SqlClient;
+					ret = _builder.ContainsKey("commandlogging") ? eDbcnProviderType.Null : eDbcnProviderType.SqlClient;
 				}
 				return ret;
 			}
@@ -230,6 +233,7 @@ namespace altaTec.Data
 			string[] databaseFields = new string[]{"database","initial catalog"};
 			string[] uidFields = new string[]{"user id","uid"};
 			string[] pwdFields = new string[]{"password","pwd"};
+			_dataSource = _database = _uid = _pwd = string.Empty;
 			foreach (string field in dataSourceFields)
 			{
 				GetValueByKey(field, ref _dataSource);

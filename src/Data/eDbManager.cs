@@ -112,18 +112,26 @@ namespace altaTec.Data
             switch (_provider)
             {
                 case eDbcnProviders.SqlClient:
+                case eDbcnProviders.SqlClientBySSPI:
                     adapter = new eSqlDataAdapter();
                     break;
                 case eDbcnProviders.OracleClient:
+                case eDbcnProviders.OracleClientBySSPI:
                     adapter = new eOracleDataAdapter();
                     break;
                 case eDbcnProviders.altaTecDbServiceForSql:
+                case eDbcnProviders.altaTecDbServiceForOracle:
+                case eDbcnProviders.altaTecDbService2ForSql:
+                case eDbcnProviders.altaTecDbService2ForOracle:
                     adapter = (eDataAdapter)Assembly.Load("altaTec.Data.Extensions")
                         .CreateInstance("altaTec.Data.eWSDataAdapter");
                     
                     string[] info = _connectionString.Split('|');
                     adapter.ConnectionString = info[0];
-                    ((IWSDbOperator)adapter).SecurityCode = Security.Common.HashStringWithMD5(info[2]);
+                    // 第二代服务与 CreateDbOperator 相同，以 "user@mail.example:密码" 的MD5作为安全码
+                    ((IWSDbOperator)adapter).SecurityCode = Security.Common.HashStringWithMD5(
+                        _provider == eDbcnProviders.altaTecDbServiceForSql || _provider == eDbcnProviders.altaTecDbServiceForOracle
+                            ? info[2] : string.Format("user@mail.example:{0}", info[2]));
                     ((IWSDbOperator)adapter).ConnectionId = (string.IsNullOrEmpty(info[1])) ? (short)0 : Convert.ToInt16(info[1]);
                     break;
                 case eDbcnProviders.MySqlClient:
@@ -139,6 +147,8 @@ namespace altaTec.Data
                 {
                     case eDbcnProviders.altaTecDbServiceForSql:
                     case eDbcnProviders.altaTecDbServiceForOracle:
+                    case eDbcnProviders.altaTecDbService2ForSql:
+                    case eDbcnProviders.altaTecDbService2ForOracle:
                         break;
                     default:
                         adapter.ConnectionString = _connectionString;
@@ -221,7 +231,7 @@ namespace altaTec.Data
                     dbOperator.ConnectionString = info3[0];
                     string altatec_pwdstatement = string.Format("user@mail.example:{0}", info3[2]);
                     ((IWSDbOperator)dbOperator).SecurityCode = Security.Common.HashStringWithMD5(altatec_pwdstatement);
-                    ((IWSDbOperator)dbOperator).ConnectionId = Convert.ToInt16(info3[1]);
+                    ((IWSDbOperator)dbOperator).ConnectionId = (string.IsNullOrEmpty(info3[1])) ? (short)0 : Convert.ToInt16(info3[1]);
                     dbOperator.OpenConnection();
                     break;
                 case eDbcnProviders.altaTecDbServiceForOracle:
@@ -230,7 +240,7 @@ namespace altaTec.Data
                     dbOperator.ConnectionString = info4[0];
                     // 服务端密码区分大小写，之间使用MD5进行简单加密传递
                     ((IWSDbOperator)dbOperator).SecurityCode = Security.Common.HashStringWithMD5(info4[2]);
-                    ((IWSDbOperator)dbOperator).ConnectionId = Convert.ToInt16(info4[1]);
+                    ((IWSDbOperator)dbOperator).ConnectionId = (string.IsNullOrEmpty(info4[1])) ? (short)0 : Convert.ToInt16(info4[1]);
                     dbOperator.OpenConnection();
                     break;
                 case eDbcnProviders.OleDbForOracle:

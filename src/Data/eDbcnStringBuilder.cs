@@ -57,6 +57,7 @@ namespace altaTec.Data
                     case eDbcnProviders.OleDbForOracle:
                     case eDbcnProviders.OraOleDbForOracle:
                     case eDbcnProviders.altaTecDbServiceForOracle:
+                    case eDbcnProviders.altaTecDbService2ForOracle:
                     case eDbcnProviders.OracleClientBySSPI:
                         dbType = eDatabaseTypes.Oracle;
                         break;
@@ -65,6 +66,7 @@ namespace altaTec.Data
                     case eDbcnProviders.altaTecDbServiceForSql:
                     case eDbcnProviders.OleDbForSqlBySSPI:
                     case eDbcnProviders.SqlClientBySSPI:
+                    case eDbcnProviders.altaTecDbService2ForSql:
                         dbType = eDatabaseTypes.SQLServer;
                         break;
                     case eDbcnProviders.MySqlClient:

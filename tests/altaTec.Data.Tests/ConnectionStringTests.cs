@@ -39,7 +39,7 @@ namespace altaTec.Data.Tests
             Assert.Equal("provider=MSDAORA.1;data source=orcl;user id=u;password=p;persist security info=True", new eDbcnStringBuilder("u", "p", "orcl").ConnectionString, ignoreCase: true);
             Assert.Equal(eDatabaseTypes.SQLServer, new eDbcnStringBuilder("u", "p", "s", "d").DBType);
             Assert.Equal(eDatabaseTypes.MySQL, new eDbcnStringBuilder("u", "p", "s", "d", "mysql").DBType);
-            Assert.Equal(eDatabaseTypes.Null, new eDbcnStringBuilder("u", "p", "s", "d", "emisdbservice2-oracle").DBType);
+            Assert.Equal(eDatabaseTypes.Oracle, new eDbcnStringBuilder("u", "p", "s", "d", "emisdbservice2-oracle").DBType);
             Assert.Equal("server=srv;user id=u;password=p", eDbcnStringBuilder.GetConnectionString("srv", "u", "p", eDbcnProviders.MySqlClient).ToLower().Replace("database=;", ""));
         }
 
@@ -59,7 +59,7 @@ namespace altaTec.Data.Tests
             Assert.Equal(eDatabaseTypes.SQLServer, csb.DatabaseType);
             csb.AnalyseConnectionString("Provider=msdaora;Data Source=orcl;uid=scott;pwd=tiger");
             Assert.Equal(eDatabaseTypes.Oracle, csb.DatabaseType);
-            Assert.Equal(new[] { "orcl", "db", "scott", "tiger" }, new[] { csb.DataSource, csb.Database, csb.Uid, csb.Pwd });
+            Assert.Equal(new[] { "orcl", "", "scott", "tiger" }, new[] { csb.DataSource, csb.Database, csb.Uid, csb.Pwd });
         }
 
         [Fact]
@@ -78,7 +78,8 @@ namespace altaTec.Data.Tests
             Assert.Equal(3, csb.Count);
             csb.SetMySql("m", "d", "u", "p");
             Assert.True(csb.ContainsKey("commandlogging"));
-            Assert.Equal(eDatabaseTypes.SQLServer, csb.DatabaseType);
+            Assert.Equal(eDatabaseTypes.MySQL, csb.DatabaseType);
+            Assert.Equal(eDbcnProviderType.Null, csb.ProviderType);
             csb.ConnectionString = "Provider=db2oledb;Data Source=x";
             Assert.Equal(eDatabaseTypes.Null, csb.DatabaseType);
         }
@@ -143,7 +144,7 @@ namespace altaTec.Data.Tests
             Assert.Equal(eDatabaseTypes.Oracle, DataCommon.GetDbType(eDbcnProviders.OraOleDbForOracle));
             Assert.Equal(eDatabaseTypes.SQLServer, DataCommon.GetDbType(eDbcnProviders.altaTecDbService2ForSql));
             Assert.Equal(eDatabaseTypes.MySQL, DataCommon.GetDbType(eDbcnProviders.MySqlClient));
-            Assert.Equal(eDatabaseTypes.Null, DataCommon.GetDbType(eDbcnProviders.altaTecDbService2ForOracle));
+            Assert.Equal(eDatabaseTypes.Oracle, DataCommon.GetDbType(eDbcnProviders.altaTecDbService2ForOracle));
         }
 
         [Fact]

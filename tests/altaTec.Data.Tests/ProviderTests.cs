@@ -17,14 +17,14 @@ namespace altaTec.Data.Tests
 
         [Theory]
         [InlineData("mssql", "Data Source=s;Initial Catalog=d", "eSqlDbOperator", "eSqlDataAdapter")]
-        [InlineData("mssql-sspi", "Data Source=s", "eSqlDbOperator", null)]
+        [InlineData("mssql-sspi", "Data Source=s", "eSqlDbOperator", "eSqlDataAdapter")]
         [InlineData("oracle", "Data Source=s", "eOracleDbOperator", "eOracleDataAdapter")]
-        [InlineData("oracle-sspi", "Data Source=s", "eOracleDbOperator", null)]
+        [InlineData("oracle-sspi", "Data Source=s", "eOracleDbOperator", "eOracleDataAdapter")]
         [InlineData("mysql", "server=s", "eMySqlDbOperator", "eMySqlDataAdapter")]
         [InlineData("emisdbservice-sql", WsUrl + "|3|pw", "eWSSQLDbOperator", "eWSDataAdapter")]
-        [InlineData("emisdbservice-oracle", WsUrl + "|3|pw", "eWSOracleDbOperator", null)]
-        [InlineData("emisdbservice2-sql", WsUrl + "|3|pw", "eWS2SQLDbOperator", null)]
-        [InlineData("emisdbservice2-oracle", WsUrl + "|3|pw", "eWS2OracleDbOperator", null)]
+        [InlineData("emisdbservice-oracle", WsUrl + "|3|pw", "eWSOracleDbOperator", "eWSDataAdapter")]
+        [InlineData("emisdbservice2-sql", WsUrl + "|3|pw", "eWS2SQLDbOperator", "eWSDataAdapter")]
+        [InlineData("emisdbservice2-oracle", WsUrl + "|3|pw", "eWS2OracleDbOperator", "eWSDataAdapter")]
         public void ManagerCreatesTheProvidersObjects(string provider, string connectionString, string op, string adapter)
         {
             eDbManager db = new eDbManager(connectionString, provider);
@@ -106,8 +106,11 @@ namespace altaTec.Data.Tests
                 Assert.Contains("No database web service is reachable at " + WsUrl, op.TryConnect());
                 Assert.False(op.TryConnection());
             }
-            eDbOperator sqlFromConfig = new eDbManager(WebConfigManager.Encode(new WebConfigItem { ProviderText = "emisdbservice-sql", Server = WsUrl, Database = "" })).CreateDbOperator();
-            Assert.Equal(0, ((IWSDbOperator)sqlFromConfig).ConnectionId);
+            foreach (string provider in new[] { "emisdbservice-sql", "emisdbservice-oracle", "emisdbservice2-oracle" })
+            {
+                eDbOperator noId = new eDbManager(WebConfigManager.Encode(new WebConfigItem { ProviderText = provider, Server = WsUrl, Database = "" })).CreateDbOperator();
+                Assert.Equal(0, ((IWSDbOperator)noId).ConnectionId);
+            }
         }
 
         [Fact]
@@ -132,6 +135,8 @@ namespace altaTec.Data.Tests
             Assert.Equal(adapter, eDBA.CreateDataAdapter(providerType).GetType().Name);
             Assert.Equal("err:未定义数据库类型！", Assert.Throws<Exception>(() => new eDBA("Data Source=s", "informix", providerType).CreateDataAdapter()).Message);
             Assert.Equal("err:未知驱动！", Assert.Throws<Exception>(() => new eDBA("Data Source=s", dbType, "jdbc").CreateDataAdapter()).Message);
+            Assert.Equal("err:尚未支持ODBC驱动！", Assert.Throws<Exception>(() => new eDBA("Data Source=s", dbType, "odbc").CreateDataAdapter()).Message);
+            Assert.Equal("err:尚未支持ODBC驱动！", Assert.Throws<Exception>(() => new eDBA("Data Source=s", dbType, "odbc").CreateDbOperator()).Message);
         }
 
         [Fact]
