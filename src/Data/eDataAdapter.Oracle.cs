@@ -54,7 +54,15 @@ namespace altaTec.Data {
         /// <param name="sort">排序语句，如 Name DESC，ID</param>
         /// <param name="recordCount">返回总记录数</param>
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize, string keyColumn, string sort, out int recordCount) {
-            Fill(dataTable, pageIndex, pageSize, keyColumn, out recordCount);
+            string sortText = _sortText;
+            if (!string.IsNullOrEmpty(sort)) {
+                _sortText = "order by " + sort;
+            }
+            try {
+                Fill(dataTable, pageIndex, pageSize, keyColumn, out recordCount);
+            } finally {
+                _sortText = sortText;
+            }
         }
 
         /// <summary>
@@ -66,7 +74,8 @@ namespace altaTec.Data {
         /// <param name="keyColumn">键列名。</param>
         /// <param name="recordCount">返回总记录数</param>
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize, string keyColumn, out int recordCount) {
-            string cmd = "select top {0} * from ({1}) t1 where {2} not in(select top {3} {2} from({1}) t2 {4}) {4}";
+            // Oracle 无 top：以 rownum 取排序后的前若干行
+            string cmd = "select * from (select * from ({1}) t1 where {2} not in(select {2} from(select {2} from({1}) t2 {4}) where rownum <= {3}) {4}) where rownum <= {0}";
             object[] para = { pageSize, _searchText, keyColumn, pageSize * (pageIndex - 1), _sortText };
             cmd = string.Format(cmd, para);
 
@@ -86,6 +95,7 @@ namespace altaTec.Data {
         /// <param name="pageSize">每页记录数</param>
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize) {
             using (OracleDataAdapter adapter = new OracleDataAdapter(_selectCommandText, _connectionString)) {
+                adapter.SelectCommand.CommandType = _commandType;
                 FillParameters(adapter.SelectCommand);
                 adapter.Fill(pageSize * (pageIndex - 1), pageSize, dataTable);
             }
@@ -99,6 +109,7 @@ namespace altaTec.Data {
         /// <param name="dataTable">结果填充到的 DataTable</param>
         public override void Fill(int start, int recordNum, DataTable dataTable) {
             using (OracleDataAdapter adapter = new OracleDataAdapter(_selectCommandText, _connectionString)) {
+                adapter.SelectCommand.CommandType = _commandType;
                 FillParameters(adapter.SelectCommand);
                 adapter.Fill(start, recordNum, dataTable);
             }
@@ -110,6 +121,7 @@ namespace altaTec.Data {
         /// <param name="dataSet">要加载的 DataSet</param>
         public override void Fill(DataSet dataSet) {
             using (OracleDataAdapter adapter = new OracleDataAdapter(_selectCommandText, _connectionString)) {
+                adapter.SelectCommand.CommandType = _commandType;
                 FillParameters(adapter.SelectCommand);
                 adapter.Fill(dataSet);
             }
@@ -123,6 +135,7 @@ namespace altaTec.Data {
         /// <param name="srcTable">要加载的 DataTable</param>
         public override void Fill(DataSet dataSet, int start, int recordNum, string srcTable) {
             using (OracleDataAdapter adapter = new OracleDataAdapter(_selectCommandText, _connectionString)) {
+                adapter.SelectCommand.CommandType = _commandType;
                 FillParameters(adapter.SelectCommand);
                 adapter.Fill(dataSet, start, recordNum, srcTable);
             }
@@ -147,8 +160,12 @@ namespace altaTec.Data {
             OracleCommand sqlCmd = new OracleCommand(cmd, cn);
             FillParameters(sqlCmd);
             cn.Open();
-            object objRet = sqlCmd.ExecuteScalar();
-            cn.Close();
+            object objRet;
+            try {
+                objRet = sqlCmd.ExecuteScalar();
+            } finally {
+                cn.Close();
+            }
             return Convert.ToInt32(objRet);
         }
 
@@ -218,6 +235,8 @@ namespace altaTec.Data {
             }
             OracleCommand update = new OracleCommand();
             OracleCommand delete = new OracleCommand();
+            update.Connection = new OracleConnection(_connectionString);
+            delete.Connection = new OracleConnection(_connectionString);
             StringBuilder sets = new StringBuilder();
             for (int i = 0; i < table.Columns.Count; i++) {
                 DataColumn dc = table.Columns[i];
@@ -249,7 +268,11 @@ namespace altaTec.Data {
                     where.Append(" and ");
                 }
                 if (dc.AllowDBNull) {
-                    where.AppendFormat("(({0} IS NULL) OR ({0} = :w{1}))", dc.ColumnName, i);
+                    // 原值为空时 :n 为1，只匹配该列为空的记录
+                    where.AppendFormat("((:n{1} = 1 AND {0} IS NULL) OR ({0} = :w{1}))", dc.ColumnName, i);
+                    OracleParameter isNull = cmd.Parameters.Add(string.Format(":n{0}", i), OracleType.Int32, 0, dc.ColumnName);
+                    isNull.SourceVersion = DataRowVersion.Original;
+                    isNull.SourceColumnNullMapping = true;
                 } else {
                     where.AppendFormat("({0} = :w{1})", dc.ColumnName, i);
                 }

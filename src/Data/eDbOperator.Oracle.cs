@@ -118,6 +118,7 @@ namespace altaTec.Data {
         public override void RollbackTrans() {
             if (_trans != null) {
                 _trans.Rollback();
+                CloseConnection();
             }
             _trans = null;
             _transactionState = TransactionStatus.Auto;
@@ -137,7 +138,9 @@ namespace altaTec.Data {
                 if (IsTrans) {
                     command.Transaction = _trans;
                 }
-                return command.ExecuteNonQuery();
+                int ret = command.ExecuteNonQuery();
+                CloseDb();
+                return ret;
             }
         }
         #endregion
@@ -205,7 +208,9 @@ namespace altaTec.Data {
                 if (IsTrans) {
                     cmd.Transaction = _trans;
                 }
-                return cmd.ExecuteScalar();
+                object ret = cmd.ExecuteScalar();
+                CloseDb();
+                return ret;
             }
         }
 
@@ -224,7 +229,9 @@ namespace altaTec.Data {
                 for (int i = 0; i < args.Length; i++) {
                     cmd.Parameters.AddWithValue(string.Format(":p{0}", i), args[i]);
                 }
-                return cmd.ExecuteScalar();
+                object ret = cmd.ExecuteScalar();
+                CloseDb();
+                return ret;
             }
         }
 
@@ -873,7 +880,7 @@ namespace altaTec.Data {
             DataSet dset = new DataSet("dset");
             foreach (string sql in sqls) {
                 OracleDataAdapter dadapter = new OracleDataAdapter(sql, _connectionString);
-                DataTable dtable = new DataTable();
+                DataTable dtable = new DataTable("tab" + dset.Tables.Count);
                 dadapter.Fill(dtable);
                 dset.Tables.Add(dtable);
             }
@@ -908,9 +915,10 @@ namespace altaTec.Data {
         /// <returns>连接正常则为 true </returns>
         public override bool TryConnection() {
             try {
-                _cn.ConnectionString = _connectionString;
-                _cn.Open();
-                _cn.Close();
+                // 另建连接测试，不影响已打开的连接与事务
+                OracleConnection cn = new OracleConnection(_connectionString);
+                cn.Open();
+                cn.Close();
                 return true;
             } catch {
                 return false;
@@ -927,6 +935,9 @@ namespace altaTec.Data {
             OpenDb();
             using (OracleCommand cmd = new OracleCommand()) {
                 cmd.Connection = _cn;
+                if (IsTrans) {
+                    cmd.Transaction = _trans;
+                }
                 if (name.StartsWith("select", StringComparison.CurrentCultureIgnoreCase)) {
                     cmd.CommandText = name;
                 } else {
@@ -1035,6 +1046,7 @@ namespace altaTec.Data {
             OracleDataReader dr = (OracleDataReader)ExecuteReader(cmd, behavior);
             DataTable schemaTable = dr.GetSchemaTable();
             dr.Close();
+            CloseDb();
 
             return schemaTable;
         }

@@ -206,6 +206,7 @@ namespace altaTec.Data.Tests
         {
             Assert.Equal("select * from t where a= :p0 and b>:p1 and c=:p2", OracleCommon.ParamTranslate("select * from t where a= ? and b>? and c=?"));
             Assert.Equal("update t set a='?' where b=:p0", OracleCommon.ParamTranslate("update t set a='?' where b=?"));
+            Assert.Equal("insert into t(a,b,c) values(:p0,:p1, :p2)", OracleCommon.ParamTranslate("insert into t(a,b,c) values(?,?, ?)"));
         }
 
         [Theory]

@@ -16,7 +16,7 @@ namespace altaTec.Data.Oracle
         public static string ParamTranslate(string sql)
         {
             string retStr = sql;
-            Regex reg1 = new Regex(@"[\s,=,>,<]\?[\s]|\?$");
+            Regex reg1 = new Regex(@"[\s,=,>,<(]\?(?=[\s,)])|\?$");
 
             int cnt = 0;
             while (reg1.IsMatch(retStr))
