@@ -140,8 +140,15 @@ namespace altaTec.Data
             OleDbCommand cm = new OleDbCommand(mySql, cn);
             FillParameters(cm);
             cn.Open();
-            object ret = cm.ExecuteScalar();
-            cn.Close();
+            object ret;
+            try
+            {
+                ret = cm.ExecuteScalar();
+            }
+            finally
+            {
+                cn.Close();
+            }
             return Convert.ToInt32(ret);
         }
 
@@ -257,6 +264,7 @@ namespace altaTec.Data
                 throw new Exception("表名未定义！");
             }
             OleDbCommand cmd = new OleDbCommand();
+            cmd.Connection = new OleDbConnection(_connectionString);
             StringBuilder updateSetClause = new StringBuilder();
             StringBuilder whereClause = new StringBuilder();
             string sqlU = "update {0} set {1} where {2}";
@@ -301,7 +309,11 @@ namespace altaTec.Data
                 }
                 if (column.AllowDBNull)
                 {
-                    whereClause.AppendFormat("(({0} IS NULL) OR ({0} = ?))", columnName);
+                    // 原值为空时第一个参数为1，只匹配该列为空的记录
+                    whereClause.AppendFormat("((? = 1 AND {0} IS NULL) OR ({0} = ?))", columnName);
+                    OleDbParameter isNull = cmd.Parameters.Add(string.Format("n{0}", i), OleDbType.Integer, 0, columnName);
+                    isNull.SourceVersion = DataRowVersion.Original;
+                    isNull.SourceColumnNullMapping = true;
                 }
                 else
                 {
@@ -328,6 +340,7 @@ namespace altaTec.Data
             string tableName = table.TableName;
             string columnName;
             OleDbCommand cmd = new OleDbCommand();
+            cmd.Connection = new OleDbConnection(_connectionString);
             StringBuilder whereClause = new StringBuilder();
             string sql = "";
 
@@ -353,7 +366,11 @@ namespace altaTec.Data
                 }
                 if (column.AllowDBNull)
                 {
-                    whereClause.AppendFormat("(({0} IS NULL) OR ({0} = ?))", columnName);
+                    // 原值为空时第一个参数为1，只匹配该列为空的记录
+                    whereClause.AppendFormat("((? = 1 AND {0} IS NULL) OR ({0} = ?))", columnName);
+                    OleDbParameter isNull = cmd.Parameters.Add(string.Format("n{0}", i), OleDbType.Integer, 0, columnName);
+                    isNull.SourceVersion = DataRowVersion.Original;
+                    isNull.SourceColumnNullMapping = true;
                 }
                 else
                 {

@@ -340,22 +340,22 @@ namespace altaTec.Data
         /// <param name="keyColumnName">键列名，表名</param>
         /// <param name="keyValues">要更新的主键数组</param>
         public override void Rewrite(DataTable dTable, string tableName, string keyColumnName, params object[] keyValues) {
+            // Auto-close is suspended so that Delete and Append share this open connection,
+            // and Append's transaction handling runs on it. The saved flag is restored
+            // afterwards, also when either throws, and CloseDb then applies it.
+            bool autoclosedb = _autoCloseDb;
             try {
                 OpenDb();
 
-                // Auto-close is suspended so that Delete and Append share this open connection,
-                // and Append's transaction handling runs on it. The saved flag is restored
-                // afterwards and CloseDb then applies it.
-                bool autoclosedb = _autoCloseDb;
                 _autoCloseDb = false;
                 Delete(tableName, keyColumnName, keyValues);
                 Append(dTable, tableName);
-                _autoCloseDb = autoclosedb;
             }
             catch (Exception ex) {
                 throw ex;
             }
             finally {
+                _autoCloseDb = autoclosedb;
                 CloseDb();
             }
         }
@@ -477,6 +477,7 @@ namespace altaTec.Data
                 // Copy gives a table that does not belong to the temporary DataSet.
                 dTable = dSet.Tables["tab1"].Copy();
             }
+            CloseDb();
             return dTable;
         }
 
@@ -657,6 +658,7 @@ namespace altaTec.Data
                 else
                     adapter.Fill(dTable);
             }
+            CloseDb();
             return dTable;
         }
 
@@ -681,6 +683,7 @@ namespace altaTec.Data
                 else
                     adapter.Fill(dTable);
             }
+            CloseDb();
             return dTable;
         }
 
@@ -704,6 +707,7 @@ namespace altaTec.Data
                 // FillSchema loads column definitions and keys only, with no rows.
                 adapter.FillSchema(dTable, SchemaType.Source);
             }
+            CloseDb();
             return dTable;
         }
 
@@ -712,12 +716,16 @@ namespace altaTec.Data
             OpenDb();
 
             foreach (string sql in sqls) {
-                // Every query runs on _cn. In auto-close mode this method leaves it open.
-                OleDbDataAdapter adapter = new OleDbDataAdapter(sql, _cn);
-                DataTable dTable = new DataTable();
-                adapter.Fill(dTable);
-                dSet.Tables.Add(dTable);
+                // Every query runs on _cn, in the caller's transaction when one is pending.
+                using (OleDbDataAdapter adapter = new OleDbDataAdapter(sql, _cn)) {
+                    if (IsTrans)
+                        adapter.SelectCommand.Transaction = _trans;
+                    DataTable dTable = new DataTable();
+                    adapter.Fill(dTable);
+                    dSet.Tables.Add(dTable);
+                }
             }
+            CloseDb();
             return dSet;
         }
 
@@ -768,11 +776,12 @@ namespace altaTec.Data
                         InsertDataRow(dRow, insertCommand);
                 }
 
-                if (!EnabledTrans)
+                // As in Save: only a transaction that GetTransaction started here is ended here.
+                if (_transactionState == TransactionStatus.Auto)
                     trans.Commit();
             }
             catch (Exception ex) {
-                if (!EnabledTrans)
+                if (_transactionState == TransactionStatus.Auto)
                     trans.Rollback();
                 throw ex;
             }
@@ -864,6 +873,7 @@ namespace altaTec.Data
             OleDbDataReader dr = (OleDbDataReader)ExecuteReader(sql, behavior);
             DataTable table = dr.GetSchemaTable();
             dr.Close();
+            CloseDb();
             return table;
         }
 
@@ -881,7 +891,7 @@ namespace altaTec.Data
 
                 string column = row.Table.Columns[i].ColumnName;
                 if (!column.Equals(primaryKey, StringComparison.OrdinalIgnoreCase))
-                    updateCommand.Parameters.AddWithValue(string.Format("p{0}", i), Convert.IsDBNull(row[i]) ? null : row[i]);
+                    updateCommand.Parameters.AddWithValue(string.Format("p{0}", i), Convert.IsDBNull(row[i]) ? DBNull.Value : row[i]);
             }
             // The key value is added last because the WHERE clause "key=?" comes after every SET
             // placeholder.
@@ -895,7 +905,7 @@ namespace altaTec.Data
 
             for (int i = 0; i < row.Table.Columns.Count; i++) {
                 if (!row.Table.Columns[i].AutoIncrement)
-                    insertCommand.Parameters.AddWithValue(string.Format("p{0}", i), Convert.IsDBNull(row[i]) ? null : row[i]);
+                    insertCommand.Parameters.AddWithValue(string.Format("p{0}", i), Convert.IsDBNull(row[i]) ? DBNull.Value : row[i]);
             }
 
             return insertCommand.ExecuteNonQuery();
@@ -924,6 +934,8 @@ namespace altaTec.Data
             OleDbCommand cmd = new OleDbCommand();
             cmd.CommandText = sql;
             cmd.Connection = _cn;
+            if (IsTrans)
+                cmd.Transaction = _trans;
 
             try {
                 OpenDb();
@@ -997,7 +1009,9 @@ namespace altaTec.Data
                 for (int i = 0; i < values.Length; i++)
                     cmd.Parameters.AddWithValue(string.Format("p{0}", i), values[i]);
 
-                return cmd.ExecuteNonQuery();
+                int res = cmd.ExecuteNonQuery();
+                CloseDb();
+                return res;
             }
         }
 
