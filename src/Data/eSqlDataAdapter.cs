@@ -33,7 +33,17 @@ namespace altaTec.Data
         }
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize,string keyColumn, string sort, out int recordCount)
         {
-            Fill(dataTable, pageIndex, pageSize, keyColumn,out recordCount);
+            string sortText = _sortText;
+            if (!string.IsNullOrEmpty(sort))
+                _sortText = "order by " + sort;
+            try
+            {
+                Fill(dataTable, pageIndex, pageSize, keyColumn, out recordCount);
+            }
+            finally
+            {
+                _sortText = sortText;
+            }
         }
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize, string keyColumn, out int recordCount)
         {
@@ -95,8 +105,15 @@ namespace altaTec.Data
             SqlCommand cm = new SqlCommand(strSql, conn);
             FillParameters(cm);
             conn.Open();
-            object ret = cm.ExecuteScalar();
-            conn.Close();
+            object ret;
+            try
+            {
+                ret = cm.ExecuteScalar();
+            }
+            finally
+            {
+                conn.Close();
+            }
             return Convert.ToInt32(ret);
 
         }
@@ -174,6 +191,7 @@ namespace altaTec.Data
             if (string.IsNullOrEmpty(table.TableName))
                 throw new Exception("表名未定义！");
             SqlCommand cm = new SqlCommand();
+            cm.Connection = new SqlConnection(_connectionString);
             StringBuilder columnPairBuilder = new StringBuilder();
             StringBuilder wherePairBuilder = new StringBuilder();
             string strSql = "update {0} set {1} where {2}";
@@ -204,7 +222,12 @@ namespace altaTec.Data
                 if (wherePairBuilder.Length > 0)
                     wherePairBuilder.Append(" and ");
                 if (dc.AllowDBNull)
-                    wherePairBuilder.AppendFormat("(({0} IS NULL) OR ({0} = @w{1}))", columnName, i);
+                {//原值为空时@n为1，只匹配该列为空的记录
+                    wherePairBuilder.AppendFormat("((@n{1} = 1 AND {0} IS NULL) OR ({0} = @w{1}))", columnName, i);
+                    SqlParameter isNull = cm.Parameters.Add(string.Format("@n{0}", i), SqlDbType.Int, 0, columnName);
+                    isNull.SourceVersion = DataRowVersion.Original;
+                    isNull.SourceColumnNullMapping = true;
+                }
                 else
                     wherePairBuilder.AppendFormat("({0} = @w{1})", columnName, i);
                 cm.Parameters.Add(string.Format("@w{0}", i), sqlDbType, 0, columnName).SourceVersion = DataRowVersion.Original;
@@ -221,6 +244,7 @@ namespace altaTec.Data
                 throw new Exception("表名未定义！");
             string tableName = table.TableName;
             SqlCommand cm = new SqlCommand();
+            cm.Connection = new SqlConnection(_connectionString);
             StringBuilder wherePairbuilder = new StringBuilder();
             string columnName = "";
             for (int i = 0; i < table.Columns.Count; i++)
@@ -238,7 +262,12 @@ namespace altaTec.Data
                 if (wherePairbuilder.Length > 0)
                     wherePairbuilder.Append(" and ");
                 if (dc.AllowDBNull)
-                    wherePairbuilder.AppendFormat("(({0} IS NULL) OR ({0} = @w{1}))", columnName, i);
+                {//原值为空时@n为1，只匹配该列为空的记录
+                    wherePairbuilder.AppendFormat("((@n{1} = 1 AND {0} IS NULL) OR ({0} = @w{1}))", columnName, i);
+                    SqlParameter isNull = cm.Parameters.Add(string.Format("@n{0}", i), SqlDbType.Int, 0, columnName);
+                    isNull.SourceVersion = DataRowVersion.Original;
+                    isNull.SourceColumnNullMapping = true;
+                }
                 else
                     wherePairbuilder.AppendFormat("({0} = @w{1})", columnName, i);
                 cm.Parameters.Add(string.Format("w{0}", i), sqlDbType, 0, columnName).SourceVersion = DataRowVersion.Original;

@@ -108,6 +108,7 @@ namespace altaTec.Data
         /// <param name="level"></param>
         public override void BeginTrans(IsolationLevel level)
         {
+            _transactionState = TransactionStatus.Enabled;
             OpenConnection();
             // The level is stored so local transactions started later use it too.
             _isolationLevel = level;
@@ -286,7 +287,7 @@ namespace altaTec.Data
         /// <returns></returns>
         public override DbDataReader ExecuteReader(string sql, CommandBehavior behavior)
         {
-            return ExecuteReader(sql, CommandType.Text);
+            return ExecuteReader(sql, CommandType.Text, behavior);
         }
 
         /// <summary>
@@ -425,7 +426,7 @@ namespace altaTec.Data
             using (SqlDataAdapter adapter = new SqlDataAdapter(sql, _cn))
             {
                 adapter.SelectCommand.CommandType = commandType;
-                if (EnabledTrans)
+                if (IsTrans)
                 {
                     adapter.SelectCommand.Transaction = _trans;
                 }
@@ -486,10 +487,14 @@ namespace altaTec.Data
         {
             DataSet ds = new DataSet();
             OpenDb();
-            // These adapters get no transaction, so inside BeginTrans the queries run outside it.
+            // Inside BeginTrans the queries run in the pending transaction.
             foreach (string s in sqls)
             {
                 SqlDataAdapter adapter = new SqlDataAdapter(s, _cn);
+                if (IsTrans)
+                {
+                    adapter.SelectCommand.Transaction = _trans;
+                }
                 DataTable dt = new DataTable();
                 adapter.Fill(dt);
                 ds.Tables.Add(dt);
@@ -780,6 +785,7 @@ namespace altaTec.Data
             DbDataReader dr = ExecuteReader(strSql, behavior);
             DataTable schema = dr.GetSchemaTable();
             dr.Close();
+            CloseDb();
             return schema;
         }
 
@@ -1028,16 +1034,15 @@ namespace altaTec.Data
         /// <param name="keyValues">关键字值</param>
         public override void Rewrite(DataTable dTable, string tableName, string keyColumnName,  params object[] keyValues)
         {
+            // Auto-close is switched off so Delete and Append share one open connection.
+            // Otherwise Delete's CloseDb would close it before Append runs.
+            bool oldvalue = _autoCloseDb;
             try
             {
                 OpenDb();
-                // Auto-close is switched off so Delete and Append share one open connection.
-                // Otherwise Delete's CloseDb would close it before Append runs.
-                bool oldvalue = _autoCloseDb;
                 _autoCloseDb = false;
                 Delete(tableName, keyColumnName, keyValues);
                 Append(dTable, tableName);
-                _autoCloseDb = oldvalue;
             }
             catch (Exception ex)
             {
@@ -1045,6 +1050,7 @@ namespace altaTec.Data
             }
             finally
             {
+                _autoCloseDb = oldvalue;
                 CloseDb();
             }
         }
@@ -1059,7 +1065,7 @@ namespace altaTec.Data
         {
             OpenDb();
             // An outer transaction is reused only when EnabledTrans is true. Otherwise a local one
-            // is started and committed below.
+            // is started here, committed below, or rolled back on failure.
             SqlTransaction trans = EnabledTrans?_trans:_cn.BeginTransaction(_isolationLevel);
             try
             {
@@ -1083,8 +1089,12 @@ namespace altaTec.Data
                     trans.Commit();
                 }
             }
-            catch (InvalidOperationException ex)
+            catch (Exception ex)
             {
+                if (!EnabledTrans)
+                {
+                    trans.Rollback();
+                }
                 throw ex;
             }
             finally
@@ -1270,11 +1280,12 @@ namespace altaTec.Data
         {
             try
             {
-                // The shared connection is opened and closed again only to prove the string works.
+                // A connection of its own is opened and closed again only to prove the string works,
+                // so the shared connection and its transaction stay as they are.
                 // Any failure is reported as false instead of thrown.
-                _cn.ConnectionString = _connectionString;
-                _cn.Open();
-                _cn.Close();
+                SqlConnection cn = new SqlConnection(_connectionString);
+                cn.Open();
+                cn.Close();
                 return true;
             }
             catch
