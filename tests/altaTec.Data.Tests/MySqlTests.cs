@@ -221,6 +221,31 @@ namespace altaTec.Data.Tests
             DataTable dt = op.ExecuteProcedureTable("p_find", 2);
             Assert.Equal(1, dt.Rows.Count);
             Assert.Equal(2, Convert.ToInt32(dt.Rows[0][0]));
+
+            op.ExecuteNonQuery("drop procedure if exists p_all");
+            op.ExecuteNonQuery("create procedure p_all() select id from t_proc order by id");
+            eDataAdapter adapter = Manager().CreateDataAdapter();
+            adapter.CommandText = "p_all";
+            adapter.CommandType = CommandType.StoredProcedure;
+            DataSet ds = new DataSet();
+            adapter.Fill(ds);
+            Assert.Equal(2, ds.Tables[0].Rows.Count);
+        }
+
+        [Fact]
+        public void EachCallClosesTheConnectionUnlessOpenedByHand()
+        {
+            // Without pooling, a closed connection ends its session and its user variables.
+            eDbOperator op = new eDbManager(Manager().ConnectionString + ";Pooling=false;Allow User Variables=true", "mysql").CreateDbOperator();
+            op.ExecuteNonQuery("set @x = 5");
+            Assert.Equal(DBNull.Value, op.ExecuteScalar("select @x"));
+            op.ExecuteScalar("select @y := 7");
+            Assert.Equal(DBNull.Value, op.ExecuteScalar("select @y"));
+            op.OpenConnection();
+            op.ExecuteNonQuery("set @x = 5");
+            Assert.True(op.TryConnection());
+            Assert.Equal(5, Convert.ToInt32(op.ExecuteScalar("select @x")));
+            op.CloseConnection();
         }
 
         [Fact]
@@ -321,15 +346,16 @@ namespace altaTec.Data.Tests
             eDbOperator op = Manager().CreateDbOperator();
             op.ExecuteNonQuery("drop table if exists t_nokey");
             op.ExecuteNonQuery("create table t_nokey(code varchar(10), qty int)");
-            op.ExecuteNonQuery("insert into t_nokey values('a', 1), ('b', 2)");
+            op.ExecuteNonQuery("insert into t_nokey values('a', 1), ('b', 2), (null, 2)");
             eDataAdapter adapter = Manager().CreateDataAdapter();
-            adapter.CommandText = "select code, qty from t_nokey";
+            adapter.CommandText = "select code, qty from t_nokey order by qty, code";
             DataTable dt = new DataTable("t_nokey");
             adapter.Fill(dt);
-            dt.Rows[1]["qty"] = 5;
+            dt.Rows[2]["qty"] = 5;
             dt.Rows[0].Delete();
-            Assert.Equal(2, adapter.Update(new DataRow[] { dt.Rows[0], dt.Rows[1] }));
-            Assert.Equal(5, Convert.ToInt32(op.ExecuteScalar("select sum(qty) from t_nokey")));
+            Assert.Equal(2, adapter.Update(new DataRow[] { dt.Rows[0], dt.Rows[2] }));
+            // The row whose code is null keeps its qty: only 'b' matched the update.
+            Assert.Equal(7, Convert.ToInt32(op.ExecuteScalar("select sum(qty) from t_nokey")));
         }
 
         [Fact]

@@ -49,7 +49,19 @@ namespace altaTec.Data.MySql
 
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize, string keyColumn, string sort, out int recordCount)
         {
-            this.Fill(dataTable, pageIndex, pageSize, keyColumn, out recordCount);
+            string sortText = _sortText;
+            if (!string.IsNullOrEmpty(sort))
+            {
+                _sortText = "order by " + sort;
+            }
+            try
+            {
+                this.Fill(dataTable, pageIndex, pageSize, keyColumn, out recordCount);
+            }
+            finally
+            {
+                _sortText = sortText;
+            }
         }
 
         public override void Fill(DataTable dataTable, int pageIndex, int pageSize, string keyColumn, out int recordCount)
@@ -72,6 +84,7 @@ namespace altaTec.Data.MySql
         {
             using (MySqlDataAdapter adapter = new MySqlDataAdapter(_selectCommandText, _connectionString))
             {
+                adapter.SelectCommand.CommandType = _commandType;
 
                 FillParameters(adapter.SelectCommand);
 
@@ -84,6 +97,7 @@ namespace altaTec.Data.MySql
         {
             using (MySqlDataAdapter adapter = new MySqlDataAdapter(_selectCommandText, _connectionString))
             {
+                adapter.SelectCommand.CommandType = _commandType;
                 FillParameters(adapter.SelectCommand);
 
                 adapter.Fill(start, recordNum, dataTable);
@@ -94,6 +108,7 @@ namespace altaTec.Data.MySql
         {
             using (MySqlDataAdapter adapter = new MySqlDataAdapter(_selectCommandText, _connectionString))
             {
+                adapter.SelectCommand.CommandType = _commandType;
                 FillParameters(adapter.SelectCommand);
 
                 adapter.Fill(dataSet);
@@ -104,6 +119,7 @@ namespace altaTec.Data.MySql
         {
             using (MySqlDataAdapter adapter = new MySqlDataAdapter(_selectCommandText, _connectionString))
             {
+                adapter.SelectCommand.CommandType = _commandType;
                 FillParameters(adapter.SelectCommand);
 
                 adapter.Fill(dataSet, start, recordNum, srcTable);
@@ -130,8 +146,15 @@ namespace altaTec.Data.MySql
             FillParameters(command);
 
             connection.Open();
-            object ret = command.ExecuteScalar();
-            connection.Close();
+            object ret;
+            try
+            {
+                ret = command.ExecuteScalar();
+            }
+            finally
+            {
+                connection.Close();
+            }
             return Convert.ToInt32(ret);
         }
 
@@ -230,7 +253,9 @@ namespace altaTec.Data.MySql
                 }
                 if (column.AllowDBNull)
                 {
-                    where.AppendFormat("(({0} IS NULL) OR ({0} = @w{1}))", column.ColumnName, i);
+                    // 原值为空时 @n 为1，只匹配该列为空的记录
+                    where.AppendFormat("((@n{1} = 1 AND {0} IS NULL) OR ({0} = @w{1}))", column.ColumnName, i);
+                    AddSourceParameter(command, string.Format("@n{0}", i), column, DataRowVersion.Original).SourceColumnNullMapping = true;
                 }
                 else
                 {
@@ -241,12 +266,13 @@ namespace altaTec.Data.MySql
             return where.ToString();
         }
 
-        private void AddSourceParameter(MySqlCommand command, string name, DataColumn column, DataRowVersion version)
+        private MySqlParameter AddSourceParameter(MySqlCommand command, string name, DataColumn column, DataRowVersion version)
         {
             MySqlParameter param = new MySqlParameter(name, null);
             param.SourceColumn = column.ColumnName;
             param.SourceVersion = version;
             command.Parameters.Add(param);
+            return param;
         }
     }
 }

@@ -176,7 +176,9 @@ namespace altaTec.Data.MySql
                 {
                     cmd.Transaction = this._trans;
                 }
-                return cmd.ExecuteNonQuery();
+                int ret = cmd.ExecuteNonQuery();
+                this.CloseDb();
+                return ret;
             }
         }
 
@@ -257,7 +259,9 @@ namespace altaTec.Data.MySql
                 {
                     cmd.Transaction = this._trans;
                 }
-                return cmd.ExecuteScalar();
+                object ret = cmd.ExecuteScalar();
+                this.CloseDb();
+                return ret;
             }
         }
 
@@ -282,7 +286,9 @@ namespace altaTec.Data.MySql
                     // names in order.
                     cmd.Parameters.AddWithValue(string.Format("@p{0}", i), args[i]);
                 }
-                return cmd.ExecuteScalar();
+                object ret = cmd.ExecuteScalar();
+                this.CloseDb();
+                return ret;
             }
 
         }
@@ -993,11 +999,10 @@ namespace altaTec.Data.MySql
         {
             try
             {
-                this._cn.ConnectionString = this._connectionString;
-                this._cn.Open();
-                // Closes _cn even if it was opened earlier through OpenConnection or a
-                // transaction.
-                this._cn.Close();
+                // A connection of its own, so that _cn and its transaction stay as they are.
+                MySqlConnection cn = new MySqlConnection(this._connectionString);
+                cn.Open();
+                cn.Close();
                 return true;
             }
             catch
@@ -1176,7 +1181,9 @@ namespace altaTec.Data.MySql
                     // Parameters are named @p0, @p1 and so on, as in ExecuteScalar.
                     cmd.Parameters.AddWithValue(string.Format("@p{0}", i), values[i]);
                 }
-                return cmd.ExecuteNonQuery();
+                int ret = cmd.ExecuteNonQuery();
+                CloseDb();
+                return ret;
             }
         }
 
