@@ -795,12 +795,12 @@ namespace altaTec.Data {
             OpenDb();
 
             DataSet ds = new DataSet();
-            using (OracleDataAdapter cmd = new OracleDataAdapter(sql, _cn)) {
-                cmd.SelectCommand.CommandType = commandType;
+            using (OracleDataAdapter adapter = new OracleDataAdapter(sql, _cn)) {
+                adapter.SelectCommand.CommandType = commandType;
                 if (IsTrans) {
-                    cmd.SelectCommand.Transaction = _trans;
+                    adapter.SelectCommand.Transaction = _trans;
                 }
-                cmd.Fill(ds);
+                adapter.Fill(ds);
             }
             CloseDb();
             if (ds.Tables.Count > 0) {
@@ -822,16 +822,16 @@ namespace altaTec.Data {
             DataTable dtable = new DataTable();
             OpenDb();
 
-            using (OracleDataAdapter cmd = new OracleDataAdapter(sql, _cn)) {
-                cmd.SelectCommand.CommandType = commandType;
+            using (OracleDataAdapter adapter = new OracleDataAdapter(sql, _cn)) {
+                adapter.SelectCommand.CommandType = commandType;
                 if (EnabledTrans) {
-                    cmd.SelectCommand.Transaction = _trans;
+                    adapter.SelectCommand.Transaction = _trans;
                 }
                 for (int i = 0; i < args.Length; i++) {
-                    cmd.SelectCommand.Parameters.AddWithValue(string.Format(":c{0}", i), args[i]);
+                    adapter.SelectCommand.Parameters.AddWithValue(string.Format(":c{0}", i), args[i]);
                 }
                 DataSet ds = new DataSet();
-                cmd.Fill(ds, "tab1");
+                adapter.Fill(ds, "tab1");
                 dtable = ds.Tables["tab1"].Copy();
             }
             CloseDb();
@@ -852,16 +852,16 @@ namespace altaTec.Data {
             DataTable dTable = new DataTable();
             OpenDb();
 
-            using (OracleDataAdapter cmd = new OracleDataAdapter(sql, _cn)) {
+            using (OracleDataAdapter adapter = new OracleDataAdapter(sql, _cn)) {
                 if (sql.Trim().StartsWith("select ", StringComparison.CurrentCultureIgnoreCase)) {
-                    cmd.SelectCommand.CommandType = CommandType.Text;
+                    adapter.SelectCommand.CommandType = CommandType.Text;
                 } else {
-                    cmd.SelectCommand.CommandType = CommandType.TableDirect;
+                    adapter.SelectCommand.CommandType = CommandType.TableDirect;
                 }
                 if (IsTrans) {
-                    cmd.SelectCommand.Transaction = _trans;
+                    adapter.SelectCommand.Transaction = _trans;
                 }
-                cmd.FillSchema(dTable, SchemaType.Source);
+                adapter.FillSchema(dTable, SchemaType.Source);
             }
 
             CloseDb();
@@ -1063,7 +1063,7 @@ namespace altaTec.Data {
             StringBuilder sbFields = new StringBuilder();
             StringBuilder sbValues = new StringBuilder();
 
-            string updateCommandString = "insert into {0}({1}) values({2})";
+            string insertCommandString = "insert into {0}({1}) values({2})";
             for (int i = 0; i < table.Columns.Count; i++) {
                 if (!table.Columns[i].AutoIncrement) {
                     sbFields.Append(table.Columns[i].ColumnName + ",");
@@ -1071,13 +1071,13 @@ namespace altaTec.Data {
                 }
             }
 
-            updateCommandString = string.Format(updateCommandString,
+            insertCommandString = string.Format(insertCommandString,
                 tableName,
                 sbFields.ToString().TrimEnd(new char[] { ',' }),
                 sbValues.ToString().TrimEnd(new char[] { ',' }));
 
             insertCommand.Connection = _cn;
-            insertCommand.CommandText = updateCommandString;
+            insertCommand.CommandText = insertCommandString;
             if (IsTrans) {
                 insertCommand.Transaction = _trans;
             }
@@ -1096,12 +1096,12 @@ namespace altaTec.Data {
             OracleCommand updateCommand = new OracleCommand();
             StringBuilder sbSetCmd = new StringBuilder();
             string updateCommandString = "update {0} set {1} where {2}";
-            string xx, setStr, whereStr;
+            string columnName, setStr, whereStr;
 
             for (int i = 0; i < table.Columns.Count; i++) {
-                xx = table.Columns[i].ColumnName;
-                if (!table.Columns[i].AutoIncrement && !xx.Equals(primaryKey, StringComparison.OrdinalIgnoreCase)) {
-                    sbSetCmd.Append(string.Format("{0}=:c{1},", xx, i));
+                columnName = table.Columns[i].ColumnName;
+                if (!table.Columns[i].AutoIncrement && !columnName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase)) {
+                    sbSetCmd.Append(string.Format("{0}=:c{1},", columnName, i));
                 }
             }
             setStr = sbSetCmd.ToString().TrimEnd(new char[] { ',' });
@@ -1141,13 +1141,13 @@ namespace altaTec.Data {
         private int UpdateDataRow(DataRow row, OracleCommand updateCommand, string primaryKey) {
             updateCommand.Parameters.Clear();
 
-            string pname;
+            string columnName;
 
             for (int i = 0; i < row.Table.Columns.Count; i++) {
                 if (row.Table.Columns[i].AutoIncrement) {
                 } else {
-                    pname = row.Table.Columns[i].ColumnName;
-                    if (!pname.Equals(primaryKey, StringComparison.OrdinalIgnoreCase)) {
+                    columnName = row.Table.Columns[i].ColumnName;
+                    if (!columnName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase)) {
                         updateCommand.Parameters.AddWithValue(":c" + i, Convert.IsDBNull(row[i]) ? System.DBNull.Value : row[i]);
                     }
                 }
