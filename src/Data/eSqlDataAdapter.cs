@@ -17,11 +17,11 @@ namespace altaTec.Data
         public override void ReplacePlaceholder()
         {
             //sql server的占位符为“＠＊＊＊＊”，当为了参数化查询方便，并未求0、1、2...的假名为此占位符与参数名一致（＠p0、＠p1。。。）
-            int num = 0;
+            int i = 0;
             while (_regexPlaceholder.IsMatch(_selectCommandText))
             {
-                _selectCommandText = _regexPlaceholder.Replace(_selectCommandText, String.Format("@p{0} ", num), 1);
-                num++;
+                _selectCommandText = _regexPlaceholder.Replace(_selectCommandText, String.Format("@p{0} ", i), 1);
+                i++;
             }
         }
         public override void Fill(DataTable dataTable)
@@ -143,12 +143,12 @@ namespace altaTec.Data
         }
         public override int Update(DataSet dataSet)
         {
-            int affcetedNum = 0;
+            int affectedNum = 0;
             foreach (DataTable dt in dataSet.Tables)
             {
-                affcetedNum += Update(dt);
+                affectedNum += Update(dt);
             }
-            return affcetedNum;
+            return affectedNum;
         }
         public override int Update(DataSet dataSet, string srcTable)
         {

@@ -676,8 +676,8 @@ namespace altaTec.Data
         private SqlCommand GetInsertCommand(DataTable table, string tableName)
         {
             SqlCommand cmd = new SqlCommand();
-            StringBuilder strTemp1 = new StringBuilder();
-            StringBuilder strTemp2 = new StringBuilder();
+            StringBuilder columns = new StringBuilder();
+            StringBuilder values = new StringBuilder();
             string sqlInsert = "insert into {0}({1}) values({2})";
 
             for (int i = 0; i < table.Columns.Count; i++)
@@ -687,14 +687,14 @@ namespace altaTec.Data
                 // AutoIncrement.
                 if (!table.Columns[i].AutoIncrement)
                 {
-                    strTemp1.Append(table.Columns[i].ColumnName + ",");
+                    columns.Append(table.Columns[i].ColumnName + ",");
 
-                    strTemp2.Append(string.Format("@value{0},", i));
+                    values.Append(string.Format("@value{0},", i));
                 }
             }
             // TrimEnd removes the trailing comma left by the loop. If every column is an identity
             // column, the lists are empty and the statement will not parse.
-            sqlInsert = string.Format(sqlInsert, tableName, strTemp1.ToString().TrimEnd(','), strTemp2.ToString().TrimEnd(',')); //sql参数
+            sqlInsert = string.Format(sqlInsert, tableName, columns.ToString().TrimEnd(','), values.ToString().TrimEnd(',')); //sql参数
 
             cmd.Connection = _cn;
             cmd.CommandText = sqlInsert;
@@ -718,8 +718,7 @@ namespace altaTec.Data
         {
             SqlCommand cmd = new SqlCommand();
 
-            StringBuilder strTemp1 = new StringBuilder();
-            StringBuilder strTemp2 = new StringBuilder();
+            StringBuilder columns = new StringBuilder();
 
             string sqlUpdate = "update {0} set {1} where {2}";
 
@@ -731,10 +730,10 @@ namespace altaTec.Data
                 // them.
                 if (!table.Columns[i].AutoIncrement && !columnName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase))
                 {
-                    strTemp1.Append(string.Format("{0}=@c{1},", columnName,  i));
+                    columns.Append(string.Format("{0}=@c{1},", columnName,  i));
                 }
             }
-            string updateValues = strTemp1.ToString().TrimEnd(',');
+            string updateValues = columns.ToString().TrimEnd(',');
             string updateCondition = string.Format("{0}=@keyvalue", primaryKey);
             sqlUpdate = string.Format(sqlUpdate, tableName, updateValues, updateCondition);
             cmd.CommandText = sqlUpdate;
@@ -1314,8 +1313,8 @@ namespace altaTec.Data
                     cmd.CommandText = "select * from sysobjects where name=@name";
                     cmd.Parameters.AddWithValue("@name", name);
                 }
-                var count = cmd.ExecuteScalar();
-                if (count == null || Convert.IsDBNull(count))
+                var result = cmd.ExecuteScalar();
+                if (result == null || Convert.IsDBNull(result))
                 {
                     return false;
                 }
