@@ -1303,20 +1303,19 @@ namespace altaTec.Data.MySql
         {
             MySqlCommand result = new MySqlCommand();
             StringBuilder fields = new StringBuilder();
-            StringBuilder values = new StringBuilder();
             string strFormat = "update {0} set {1} where {2}";
 
             for (int i = 0; i < table.Columns.Count; i++)
             {
-                string valueName = table.Columns[i].ColumnName;
+                string columnName = table.Columns[i].ColumnName;
 
                 //不是关键字段且不是自增列
                 if (!table.Columns[i].AutoIncrement &&
-                    !valueName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase))
+                    !columnName.Equals(primaryKey, StringComparison.OrdinalIgnoreCase))
                 {
                     // Placeholders use the column ordinal. UpdateDataRow must skip exactly the
                     // same columns so the names match.
-                    fields.Append(string.Format("{0}=@c{1},", valueName, i));
+                    fields.Append(string.Format("{0}=@c{1},", columnName, i));
                 }
             }
 
