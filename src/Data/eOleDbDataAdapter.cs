@@ -283,7 +283,7 @@ namespace altaTec.Data
                 columnName = table.Columns[i].ColumnName;
                 updateSetClause.Append(string.Format("{0}=?,", columnName));
                 cmd.Parameters.Add(string.Format("p{0}", i + 1),
-                (OleDbType)DataTypeConvert.GetOleDbType(table.Columns[i]),
+                DataTypeConvert.GetOleDbType(table.Columns[i]),
                 0,
                 columnName).SourceVersion = DataRowVersion.Current;
             }
@@ -292,7 +292,7 @@ namespace altaTec.Data
             for (int i = 0; i < table.Columns.Count; i++)
             {
                 DataColumn column = table.Columns[i];
-                OleDbType dbType = (OleDbType)DataTypeConvert.GetOleDbType(column);
+                OleDbType dbType = DataTypeConvert.GetOleDbType(column);
 
                 if (dbType == OleDbType.Binary
                     || dbType == OleDbType.VarBinary
@@ -348,7 +348,7 @@ namespace altaTec.Data
             for (int i = 0; i < table.Columns.Count; i++)
             {
                 DataColumn column = table.Columns[i];
-                OleDbType dbType = (OleDbType)DataTypeConvert.GetOleDbType(column);
+                OleDbType dbType = DataTypeConvert.GetOleDbType(column);
 
                 if (dbType == OleDbType.Binary
                     || dbType == OleDbType.VarBinary
