@@ -1273,7 +1273,7 @@ namespace altaTec.Data {
                 _cn.ConnectionString = _connectionString;
                 _cn.Open();
                 _cn.Close();
-                return "ok";
+                return ReturnValue.OK;
             } catch (Exception e) {
                 return e.Message;
             }

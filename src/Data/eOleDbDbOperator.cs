@@ -1100,7 +1100,7 @@ namespace altaTec.Data
                 _cn.ConnectionString = _connectionString;
                 _cn.Open();
                 _cn.Close();
-                return "ok";
+                return ReturnValue.OK;
             }
             catch (Exception ex) {
                 // Failures are returned as the message text, not thrown.

@@ -1573,7 +1573,7 @@ namespace altaTec.Data
                 _cn.ConnectionString = _connectionString;
                 _cn.Open();
                 _cn.Close();
-                return "ok";
+                return ReturnValue.OK;
             }
             catch(Exception ex)
             {

@@ -1511,7 +1511,7 @@ namespace altaTec.Data.MySql
                 this._cn.ConnectionString = this._connectionString;
                 this._cn.Open();
                 this._cn.Close();
-                return "ok";
+                return ReturnValue.OK;
             }
             catch (Exception ex)
             {
