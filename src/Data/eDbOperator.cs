@@ -28,7 +28,7 @@ namespace altaTec.Data
         protected int _cmdTimeout = 30;
 
         protected const IsolationLevel default_IsolationLevel = IsolationLevel.Chaos;
-        protected IsolationLevel _isolationLevel = IsolationLevel.Chaos;
+        protected IsolationLevel _isolationLevel = default_IsolationLevel;
         protected TransactionStatus _transactionState = TransactionStatus.Auto;
 
         protected const string c_sql_objects = "select name,case xtype when 'U' then 'TABLE' when 'V' then 'VIEW' when 'P' then 'PROC' else xtype end as type from sysobjects {0} order by xtype, name";
