@@ -26,8 +26,7 @@ namespace altaTec.Data
             {
                 // Matching ignores case. A name that does not match gives Null; a null argument is
                 // not caught by this handler.
-                object obj = Enum.Parse(typeof(DatabaseTypeEnum), dbtype, true);
-                return ((DatabaseTypeEnum)obj);
+                return (DatabaseTypeEnum)Enum.Parse(typeof(DatabaseTypeEnum), dbtype, true);
             }
             catch (ArgumentException)
             {
