@@ -168,12 +168,12 @@ namespace altaTec.Data
         /// <summary>
         /// 由一般类型转换成SQL Server类型
         /// </summary>
-        /// <param name="m_colType"></param>
+        /// <param name="type"></param>
         /// <returns></returns>
-        private string SQLServerType(string m_colType)
+        private string SQLServerType(string type)
         {
             
-            string colType = m_colType.ToString();
+            string colType = type.ToString();
             switch (colType)
             {
                 case "number":
@@ -192,11 +192,11 @@ namespace altaTec.Data
         /// <summary>
         /// 由一般类型转换成Oracle类型
         /// </summary>
-        /// <param name="m_colType"></param>
+        /// <param name="type"></param>
         /// <returns></returns>
-        private string OracleType(string m_colType)
+        private string OracleType(string type)
         {
-            string colType = m_colType.ToString();
+            string colType = type.ToString();
             switch (colType)
             {
                 case "int":

@@ -16,13 +16,13 @@ namespace altaTec.Data.Oracle
         public static string ParamTranslate(string sql)
         {
             string retStr = sql;
-            Regex reg1 = new Regex(@"[\s,=,>,<(]\?(?=[\s,)])|\?$");
+            Regex placeholder = new Regex(@"[\s,=,>,<(]\?(?=[\s,)])|\?$");
 
             int cnt = 0;
-            while (reg1.IsMatch(retStr))
+            while (placeholder.IsMatch(retStr))
             {
                 
-                Match match = reg1.Match(retStr);
+                Match match = placeholder.Match(retStr);
                 retStr=retStr.Remove(match.Index,match.Value.Length).Insert(match.Index,match.Value.Replace("?",string.Format(":p{0}",cnt)));
 
                 cnt++;
