@@ -44,7 +44,7 @@ namespace altaTec.Data.UI
 		}
 
 
-        private void WebConfigForm_Load(object sender, System.EventArgs e)
+        private void WebConfigEditorForm_Load(object sender, System.EventArgs e)
         {
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
@@ -200,7 +200,7 @@ namespace altaTec.Data.UI
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "数据源设置";
-            this.Load += new System.EventHandler(this.WebConfigForm_Load);
+            this.Load += new System.EventHandler(this.WebConfigEditorForm_Load);
             this.ResumeLayout(false);
 
 		}
