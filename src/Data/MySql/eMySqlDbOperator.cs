@@ -109,7 +109,7 @@ namespace altaTec.Data.MySql
         public override void OpenConnection()
         {
             // Clearing _autoCloseDb keeps the connection open across later calls, since CloseDb
-            // only closes when this flag is set. Nothing shown sets it back to true.
+            // only closes when this flag is set. Nothing sets it back to true.
             this._autoCloseDb = false;
             this.OpenDb();
         }
